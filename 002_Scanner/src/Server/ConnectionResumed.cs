@@ -1,0 +1,4 @@
+namespace Scanner.Server
+{
+    public delegate bool ConnectionResumed(bool forceSend);
+}
