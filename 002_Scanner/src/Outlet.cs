@@ -115,7 +115,7 @@ namespace Scanner
                 bool isPoeEnabled = false;
                 // PoE counts as active if the outlet has a PoE mode, the panel is suspected of
                 // PoE, or any connected patch cord leads to a switch with PoE.
-                if (m_poe != PoeMode.None || m_port.panel.IsPoeSuspected)
+                if (m_poe != PoeMode.Default || m_port.panel.IsPoeSuspected)
                     isPoeEnabled = true;
                 else if (m_port is PatchCordOutletScanSupportPort)
                 {
@@ -126,7 +126,7 @@ namespace Scanner
                         while (enu.MoveNext())
                         {
                             PatchCordSwitchScanSupportPort pcSwitch = enu.Current.CcPort as PatchCordSwitchScanSupportPort;
-                            if (pcSwitch.Switch.Poe != PoeMode.None || m_port.panel.IsPoeSuspected)
+                            if (pcSwitch.Switch.Poe != PoeMode.Default || m_port.panel.IsPoeSuspected)
                             {
                                 isPoeEnabled = true;
                                 break;
@@ -151,7 +151,7 @@ namespace Scanner
                             for (int i = 0; i < m_port.panel.Scanner.OutletRetriesDown; i++)
                             {
                                 TestResult hwTestResult;
-                                if (m_port.panel.Type == PanelType.Outlet)
+                                if (m_port.panel.Type == ScannerPortType.PP)
                                     m_port.panel.Scanner.HardwareState.testOutlet(m_port.Type, m_port.panel.Number, m_port.Number, TestMode.OutletResistorTest, m_port.panel.GetPoeMode(), true, out hwTestResult);
                                 else
                                     m_port.panel.Scanner.HardwareState.testCCOutlet(m_port.panel.Number, m_port.Number, TestMode.SwitchResistorTest, TestMode.OutletResistorTest, m_port.panel.GetPoeMode(), out hwTestResult);
@@ -187,7 +187,7 @@ namespace Scanner
                             for (int i = 0; i < m_port.panel.Scanner.OutletRetriesUp; i++)
                             {
                                 TestResult hwTestResult;
-                                if (m_port.panel.Type == PanelType.Outlet)
+                                if (m_port.panel.Type == ScannerPortType.PP)
                                     m_port.panel.Scanner.HardwareState.testOutlet(m_port.Type, m_port.panel.Number, m_port.Number, TestMode.OutletResistorTest, m_port.panel.GetPoeMode(), true, out hwTestResult);
                                 else
                                     m_port.panel.Scanner.HardwareState.testCCOutlet(m_port.panel.Number, m_port.Number, TestMode.SwitchResistorTest, TestMode.OutletResistorTest, m_port.panel.GetPoeMode(), out hwTestResult);
@@ -317,7 +317,7 @@ namespace Scanner
                     if (poe != PoeMode.TypeB)
                         m_port.panel.IsP2PScanNeeded = true;
                 }
-                if (m_poe != PoeMode.None && this.IsUnstable)
+                if (m_poe != PoeMode.Default && this.IsUnstable)
                 {
                     m_isUnstable = false;
                     // Passing the current status as the old one makes a DeviceAndSwitch outlet go

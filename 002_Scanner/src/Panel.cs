@@ -15,6 +15,15 @@ namespace Scanner
     /// </summary>
     public class Panel
     {
+        /// <summary>
+        /// Port state sent to the remote console: a connected patch cord makes the port busy.
+        /// </summary>
+        public enum PanelLedsStatus
+        {
+            Idle = 0,
+            Busy = 1
+        }
+
         #region PanelFactory
 
         #region Patch panel ID masks
@@ -451,7 +460,7 @@ namespace Scanner
             //Make sure bits are zeroed before assigning some value
             int id = (GeneralParams.ScannerId & 0x3ffff) |
                 ((m_number & 0x00000001f) << 18) |
-                ((m_type == ScannerPortType.OO ? 0 : 0x800000));
+                ((m_type == ScannerPortType.PP ? 0 : 0x800000));
             return UpdatePanelID(id, report);
         }
 
@@ -1187,7 +1196,7 @@ namespace Scanner
                     }
                     else if (this.SupportsOutletScan() && this.SupportsPatchCordScan() && this.SupportsPortUseScan())
                     {
-                        if (this.m_type == ScannerPortType.OO)
+                        if (this.m_type == ScannerPortType.PP)
                         {
                             port = new PatchCordOutletScanPortUseSupportPort(this.Scanner, this, index, reportStateChangeEvent);
                         }
@@ -1198,7 +1207,7 @@ namespace Scanner
                     }
                     else if (this.SupportsOutletScan() && this.SupportsPatchCordScan() && !this.SupportsPortUseScan())
                     {
-                        if (this.m_type == ScannerPortType.OO)
+                        if (this.m_type == ScannerPortType.PP)
                         {
                             port = new PatchCordOutletScanSupportPort(this.Scanner, this, index, reportStateChangeEvent);
                         }

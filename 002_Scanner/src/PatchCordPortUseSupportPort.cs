@@ -1,11 +1,6 @@
-using Scanner.Messages;
-using Scanner.TopologyView;
 using Scanner.Server;
 using Scanner.Util;
 using Scanner.WebService;
-using Scanner.WebService.Params;
-using Scanner.WebService.Response;
-using Scanner.WebScan;
 
 namespace Scanner
 {

@@ -1,7 +1,6 @@
 using Scanner.WebService;
 using Scanner.Console;
 using Scanner.Hardware;
-using Scanner.BL;
 
 
 namespace Scanner

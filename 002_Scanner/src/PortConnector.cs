@@ -109,7 +109,7 @@ namespace Scanner
             // IsConnected is only read here and never changed, so curStatus keeps the last value
             // set through SetConnected or the property.
             bool curStatus = m_isConnected;
-            bool newStatus = (hwStatus == TestResult.CONNECTED_CORRECTLY);
+            bool newStatus = (hwStatus == TestResult.Connected);
             if (m_isEnabled)
             {
                 if (newStatus != curStatus)

@@ -180,7 +180,7 @@ namespace Scanner
             // A high link on a panel with no PoE mode marks the panel as PoE suspected; the flag
             // is only ever set here, never cleared.
             if (isHigh && !this.Port.panel.IsPoeSuspected &&
-                this.Port.panel.GetPoeMode() == PoeMode.None)
+                this.Port.panel.GetPoeMode() == PoeMode.Default)
             {
                 this.Port.panel.IsPoeSuspected = true;
             }

@@ -479,7 +479,7 @@ namespace Scanner.Algorithm
 
                     // Only For Installation & QuickNewInstallation
 
-                    if (ScanStateParams.Instance.State == Scanner.WebService.ScannerState.Installation ||
+                    if (ScanStateParams.Instance.State == Scanner.WebService.ScannerState.NewInstallation ||
                         (ScanStateParams.Instance.State == Scanner.WebService.ScannerState.QuickNewInstallation))
                     {
                         foreach (var port in panel.m_ports)
@@ -1149,7 +1149,7 @@ namespace Scanner.Algorithm
 						if (wasConnected && // Connected PC detected
 							!ppOutletPort.Outlet.IsUnstable &&
 							!ccSwitchPort.Switch.IsUnstable &&
-							!(ccSwitchPort.Switch.Poe == SwitchPoe.Poe || ccSwitchPort.Switch.Poe == SwitchPoe.Plus) &&
+							!(ccSwitchPort.Switch.Poe == PoeMode.TypeA || ccSwitchPort.Switch.Poe == PoeMode.TypeB) &&
 							!ccPort.panel.IsPoeSuspected)
 						{
 							isConnected = true;
@@ -1165,7 +1165,7 @@ namespace Scanner.Algorithm
 						if (!wasConnected && // Disonnected PC detected
 							!ppOutletPort.Outlet.IsUnstable &&
 							!ccSwitchPort.Switch.IsUnstable &&
-							!(ccSwitchPort.Switch.Poe == SwitchPoe.Poe || ccSwitchPort.Switch.Poe == SwitchPoe.Plus) &&
+							!(ccSwitchPort.Switch.Poe == PoeMode.TypeA || ccSwitchPort.Switch.Poe == PoeMode.TypeB) &&
 							!ccPort.panel.IsPoeSuspected)
 						{
 							isConnected = false;

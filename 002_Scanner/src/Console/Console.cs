@@ -118,8 +118,8 @@ namespace Scanner.Console
         /// <returns>true on success, false otherwise.</returns>
         public static bool StartSWUpdate()
         {
-            LCDController.WriteLineAsync((byte)ScannerHw.LcdLines.FOURTH_LINE, "Updating SW Version");
-            LCDController.WriteLineAsync((byte)ScannerHw.LcdLines.FIFTH_LINE, "Please wait");
+            LCDController.WriteLineAsync((byte)LCDController.LinesPosition.THIRD_LINE, "Updating SW Version");
+            LCDController.WriteLineAsync((byte)LCDController.LinesPosition.FOURTH_LINE, "Please wait");
 
             RegistryKey HKLM_sw = Registry.LocalMachine.OpenSubKey("SOFTWARE", true);
             HKLM_sw.SetValue("InstallingSW", (int)1);
@@ -382,11 +382,11 @@ namespace Scanner.Console
                 }
 
                 TestResult result;
-                uint status = scanner.HardwareState.testPatchCord(ppPanel, ppPort, ccPanel, ccPort, (PoeMode)poe, 0, out result);
+                int status = scanner.HardwareState.testPatchCord(ppPanel, ppPort, ccPanel, ccPort, (PoeMode)poe, 0, out result);
 
                 if (status == 0)
                 {
-                    if (result == TestResult.Busy)
+                    if (result == TestResult.Connected)
                     {
                         connectStatus = (int)Panel.PanelLedsStatus.Busy;
                     }
@@ -1680,7 +1680,7 @@ namespace Scanner.Console
                 uint result;
                 PanelID panelID;
                 bool status = scanner.HardwareState.getPpPanelPanelID(out panelID);
-                result = panelID.toInt();
+                result = (uint)panelID.toInt();
 
                 id = (int)result;
 
@@ -1719,7 +1719,7 @@ namespace Scanner.Console
                 uint result;
                 PanelID panelID;
                 bool status = scanner.HardwareState.getCcPanelPanelID(out panelID);
-                result = panelID.toInt();
+                result = (uint)panelID.toInt();
 
                 id = (int)result;
 

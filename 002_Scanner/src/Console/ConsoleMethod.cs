@@ -1,5 +1,4 @@
 using System;
-using Monitoring;
 
 namespace Scanner.Console
 {

@@ -42,7 +42,7 @@ namespace Scanner.Console
             return m_instance;
         }
 
-        public bool HasPermission(int roll, Console.Method methodId)
+        public bool HasPermission(int roll, Method methodId)
         {
             return true;
         }

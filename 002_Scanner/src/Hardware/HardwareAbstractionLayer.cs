@@ -367,7 +367,7 @@ namespace Scanner.Hardware
             }
 
             /* Pop Message On Panel LCD */
-            PanelLCDController.Instance.ShowInfo(state == LedState.on ? PanelLCDController.ScanEvent.firstTime : PanelLCDController.ScanEvent.panelIsDisConnected, type, panel);
+            PanelLCDController.Instance.ShowInfo(state == LedState.on ? PanelLCDController.ScanEvent.PanelActivated : PanelLCDController.ScanEvent.Clear, type, panel);
             
             return true;
         }

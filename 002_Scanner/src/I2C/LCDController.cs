@@ -162,6 +162,12 @@ namespace Scanner.I2C
             Up,
             Down
         }
+        public enum LinesPosition
+        {
+            THIRD_LINE = 3,
+            FOURTH_LINE = 4
+        }
+
         public enum ScannerScanStateType
         {
             Scanning = 0,
@@ -984,7 +990,7 @@ namespace Scanner.I2C
                 _loopNum++;
                 WriteLineIfRequested();
 
-                if (StartupManager.Instance.FwInstallStatus.InstallStage == FwInstallStatus.InstallStatusType.Installing)
+                if (StartupManager.Instance.FwInstallStatus.InstallStage == InstallStage.Installing)
                 {
                     WriteLine(3, "FW Update");
                 }

@@ -148,7 +148,7 @@ namespace Scanner.Server
                             for (byte panelPortNum = 0; panelPortNum < panelNumOfPorts; panelPortNum++)
                             {
                                 panelPortsWithoutOutletData.Add(panelPortNum);
-                                if (connectType == ConnectType.Scan)
+                                if (connectType == ConnectType.CrossConnect)
                                 {
                                     // patchcord_port rows are created only for scan-connected
                                     // panels, one per port.
@@ -189,7 +189,7 @@ namespace Scanner.Server
                             }
 
                             //clear the patchcorrds for this CC panel - can't trust the DB anymore
-                            if (connectType == ConnectType.Scan && type == ScannerPortType.CC)
+                            if (connectType == ConnectType.CrossConnect && type == ScannerPortType.CC)
                             {
                                 for (byte panelPortNum = 0; panelPortNum < panelNumOfPorts; panelPortNum++)
                                 {
@@ -231,10 +231,10 @@ namespace Scanner.Server
                             }
                         }
                     }
-                    // A panel matches when either its hardware or its firmware value equals H29.
+                    // A panel matches when either its hardware or its firmware value equals 0x29 (H29).
                     // SavePanel then overwrites the stored versions, types and port count with the
                     // fixed values passed here.
-                    if (Convert.ToInt32(row["hardware"]) == (int)PanelVersion.H29 || Convert.ToInt32(row["firmware"]) == (int)PanelVersion.H29)
+                    if (Convert.ToInt32(row["hardware"]) == 0x29 || Convert.ToInt32(row["firmware"]) == 0x29)
                     {
                         this.SavePanel(Convert.ToByte(row["type"]), Convert.ToByte(row["scanner_port_num"]), Convert.ToInt32(row["panel_id"]), Convert.ToByte(row["is_connected"]) == 0 ? false : true,
                             64, 64, 0, 8, 24);
@@ -696,7 +696,7 @@ namespace Scanner.Server
                         // fails the whole outlet load.
                         IOutletPort outletPort = (IOutletPort)panel.GetPort(reader.GetByte(2));
                         outletPort.Outlet.Status = (OutletStatus)reader.GetByte(3);
-                        if (outletPort.Outlet.Status != OutletStatus.Closed) {
+                        if (outletPort.Outlet.Status != OutletStatus.Open) {
                             // Panel and port numbers are stored from 0 and logged from 1. For
                             // example, stored panel 0 and port 5 log as 1:6.
                             Log.Instance.WriteLine(String.Format("Outlet {0}{1}:{2} Status: {3}", panel.Type, (panel.Number + 1), (reader.GetByte(2) + 1), outletPort.Outlet.Status), Log.Severity.Trace);
@@ -1036,9 +1036,9 @@ namespace Scanner.Server
                     ScannerPortType type = (ScannerPortType)Enum.ToObject(typeof(ScannerPortType), Convert.ToByte(reader.GetBoolean(0)));
                     byte scannerPortNum = reader.GetByte(1);
                     Panel panel = scanner.GetPanel(type, scannerPortNum);
-                    // Only panels whose PoE mode is OFF get marked as suspected; the flag is never
+                    // Only panels whose PoE mode is Default (off) get marked as suspected; the flag is never
                     // cleared here.
-                    if (panel != null && panel.GetPoeMode() == PoeMode.OFF) panel.IsPoeSuspected = true;
+                    if (panel != null && panel.GetPoeMode() == PoeMode.Default) panel.IsPoeSuspected = true;
                 }
             }
             catch (ThreadAbortException)
@@ -2074,7 +2074,7 @@ namespace Scanner.Server
                 changeUpdatingDBState(true);
                 // patchcord_port rows exist only for scan-connected panels that support patch cord
                 // scan, matching AddPanel.
-                if (connectType == ConnectType.Scan)
+                if (connectType == ConnectType.CrossConnect)
                 {
                     //remove from patchcord_port
                     if (Panel.SupportsPatchCordScan(hwType, panelVersion))
@@ -2095,7 +2095,7 @@ namespace Scanner.Server
                         Log.Instance.WriteLine("Error deleting panel port connectors", Log.Severity.Error);
                     }
                 }
-                if (connectType == ConnectType.Scan)
+                if (connectType == ConnectType.CrossConnect)
                 {
                     if (Panel.SupportsPatchCordScan(hwType, panelVersion))
                     {
@@ -2138,7 +2138,7 @@ namespace Scanner.Server
                 }
                 // Outlets are removed only for OD hardware; outlets of other panels stay in the
                 // table.
-                if (hwType == PanelHWType.OD)
+                if (hwType == PanelHWType.Copper)
                 {
                     this._sql = new StringBuilder("DELETE FROM outlet WHERE type=");
                     this._sql.Append((byte)type);
@@ -2241,7 +2241,7 @@ namespace Scanner.Server
                 bool ret = this.ExecuteNonQueryTransaction(this._sql.ToString(), out this._rowsEffected) && this._rowsEffected == 1;
 
                 //if the panel supports patch cord scan create its patchcord_port rows
-                if (ret && connectType == ConnectType.Scan && Panel.SupportsPatchCordScan(hwVersion, hwType, type.ToString(), panelnumber))
+                if (ret && connectType == ConnectType.CrossConnect && Panel.SupportsPatchCordScan(hwVersion, hwType, type.ToString(), panelnumber))
                 {
                     for (byte portNum = 0; portNum < panelNumOfPorts; portNum++)
                     {

@@ -14,7 +14,7 @@ using Scanner.I2C;
 using Scanner.Console.Remote;
 using Scanner.LEDs;
 using Scanner.WebService;
-using Scanner.Server.State.StateMachine;
+using static Scanner.Server.State.StateMachine;
 using Scanner.Hardware;
 
 namespace Scanner.Util

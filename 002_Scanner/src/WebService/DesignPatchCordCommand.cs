@@ -36,7 +36,7 @@ namespace Scanner.WebService
 			Panel ccPanel = scanner.GetPanel(ScannerPortType.CC, m_scannerCcPort);
 
 			if (ppPanel != null && ccPanel != null
-				&& ppPanel.ConnectType == ConnectType.Direct && ccPanel.ConnectType == ConnectType.Direct
+				&& ppPanel.ConnectType == ConnectType.CrossConnect && ccPanel.ConnectType == ConnectType.CrossConnect
 				&& ppPanel.SupportsPatchCordScan() && ccPanel.SupportsPatchCordScan())
 			{
 				// The casts are unchecked, so a port that is not a PatchCordSupportPort throws

@@ -1,7 +1,6 @@
 using System;
 using System.Threading;
 using Scanner.Console;
-using Scanner.Console.Requests;
 using Scanner.Server;
 using Scanner.WebService;
 using Scanner.Util;

@@ -32,7 +32,7 @@ namespace Scanner.WebService
 			--m_panelPortNum;
 
 			Panel panel = scanner.GetPanel(m_scannerPortType, m_scannerPortNum);
-			if (panel != null && panel.ConnectType == ConnectType.Direct) {
+			if (panel != null && panel.ConnectType == ConnectType.CrossConnect) {
 				// The cast is unchecked and the result is not null-checked, so a missing or
 				// unsuitable port throws rather than leaving the status Invalid.
 				PatchCordSupportPort port = (PatchCordSupportPort)panel.GetPort(m_panelPortNum);

@@ -9,7 +9,7 @@ namespace Scanner.WebService
         {
             m_type = panel.Type;
             m_number = panel.Number;
-            m_reportType = PanelReportType.P2P_SCAN_COMPLETE;
+            m_reportType = 5;
         }
         /// <summary>
         /// Records the panel's point-to-point scan completion only in the local database.

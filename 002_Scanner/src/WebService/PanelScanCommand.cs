@@ -22,7 +22,7 @@ namespace Scanner.WebService
 		public override void Execute(ScannerProxy scanner) 
 		{
 			m_completionStatus = Status.Invalid;
-			if (scanner.State == ScannerState.Idle) {
+			if (scanner.State == Algorithm.AlgorithmManager.Algorithms.Typical) {
 				// OR-ing keeps any other custom scan that is already requested.
 				scanner.CustomScan |= ScannerProxy.CustomScanType.PanelScan;
 				m_completionStatus = Status.Succeeded;

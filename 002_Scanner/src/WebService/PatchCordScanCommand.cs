@@ -22,7 +22,7 @@ namespace Scanner.WebService
 		public override void Execute(ScannerProxy scanner) 
 		{
 			m_completionStatus = Status.Invalid;
-			if (scanner.State == ScannerState.Idle) {
+			if (scanner.State == Algorithm.AlgorithmManager.Algorithms.Typical) {
 				scanner.CustomScan |= ScannerProxy.CustomScanType.PatchCordScan;
 				m_completionStatus = Status.Succeeded;
 			}

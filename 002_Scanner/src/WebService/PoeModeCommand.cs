@@ -30,7 +30,7 @@ namespace Scanner.WebService
                 {
                     // When switching between two different non-off modes, every outlet is set to
                     // Default first, so the new mode is always applied starting from Default.
-                    if ((panel.GetPoeMode() != PoeMode.Off) && (m_mode != PoeMode.Off) && (panel.GetPoeMode() != m_mode))
+                    if ((panel.GetPoeMode() != PoeMode.Default) && (m_mode != PoeMode.Default) && (panel.GetPoeMode() != m_mode))
                     {
                         for (byte portNum = 0; portNum < panel.NumOfPorts; portNum++)
                         {

@@ -2,7 +2,6 @@ using Scanner.Server;
 using Scanner.Util;
 using Scanner.WebService;
 using Scanner.Console;
-using Scanner.Console.Requests;
 using System.Xml.Serialization;
 using System.Web.Services.Protocols;
 using System.CodeDom.Compiler;

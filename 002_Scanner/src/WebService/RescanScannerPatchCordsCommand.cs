@@ -2,7 +2,6 @@ using Scanner;
 using Scanner.Server;
 using Scanner.WebService;
 using Scanner.Console;
-using Scanner.Console.Requests;
 using Scanner.Util;
 using System.Collections.Generic;
 using System.Xml.Serialization;

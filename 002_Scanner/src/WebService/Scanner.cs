@@ -155,6 +155,11 @@ namespace Scanner.WebService {
     
     /// <remarks/>
     TypeB,
+
+    /// <summary>
+    /// Local only, never on the wire: no mode chosen; the hardware layer replaces it.
+    /// </summary>
+    UndefPoe,
   }
 
   
@@ -211,6 +216,11 @@ namespace Scanner.WebService {
 
     /// <remarks/>
     StatusLedsTest,
+
+    /// <summary>
+    /// Local only, never sent: no state known yet (ScannerProxy starts at ~0).
+    /// </summary>
+    Error = -1,
 
   }
 

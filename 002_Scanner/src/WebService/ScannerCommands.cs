@@ -47,6 +47,31 @@ namespace Scanner.WebService
         internal Status m_completionStatus;
         #endregion
 
+        /// <summary>
+        /// Command codes sent back in CommandAck. The classes that return a literal hold the rest:
+        /// SetPortLed 1, RemovePatchCordWorkOrder 3, EnableOutlet 5, RescanScannerPatchCords 17,
+        /// ScannerPortAttach 19, SetScannerState 22.
+        /// </summary>
+        public enum Type
+        {
+            PatchCordWorkOrder = 2,
+            DesignPatchcord = 4,
+            EnablePatchcord = 6,
+            EnablePort = 7,
+            PanelLed = 8,
+            SetScannerPortLed = 9,
+            PanelScan = 10,
+            PatchCordScan = 11,
+            ScannerPortScan = 12,
+            ScannerPortActivate = 13,
+            PoeMode = 14,
+            PanelPortPoeMode = 15,
+            RescanOutlet = 16,
+            RescanPanelPatchCords = 18,
+            MovePanel = 20,
+            GetScannerConnectType = 21
+        }
+
         #region methods
         public abstract void Execute(ScannerProxy scanner); // execute the command and report back
         public abstract bool UpdateDb(Server.Database database); // update the DB (the DB is minimal and updated to the latest command) 
@@ -132,7 +157,7 @@ namespace Scanner.WebService
                     // SetPortLed returns true when the LED ends in the requested state, so asking
                     // for a state it already has still counts as Completed.
                     if(m_completionStatus != Status.Failed)
-                        m_completionStatus = port.SetPortLed(m_ledState, true) ? Status.Completed : Status.Failed;
+                        m_completionStatus = port.SetPortLed(m_ledState, true) ? Status.Succeeded : Status.Failed;
                 }
             }
             // The command is pushed back on every path, so the server always gets an ack with the

@@ -43,7 +43,7 @@ namespace Scanner.WebService {
             }
         }
         
-        public override void Execute(Scanner.WebService.ScannerProxy scanner) {
+        public override void Execute(ScannerProxy scanner) {
             // Decrement port number because the ScannerPortCommandExecutor passes a number +1;
             m_number--;
             // Stays Invalid when no panel exists at this port, so UpdateDb then skips every
@@ -126,7 +126,7 @@ namespace Scanner.WebService {
                     {
                         success &= database.DeletePanelPatchcords(m_scannerPortType, m_number);
                     }
-                    if ((m_prevConnectType == ConnectType.IntraConnect) && (m_connectType == ConnectType.InterConnect))
+                    if ((m_prevConnectType == ConnectType.CrossConnect) && (m_connectType == ConnectType.InterConnect))
                     {
                         // The result of this call is not added to success, so only the other
                         // deletes and the attach decide the return value.

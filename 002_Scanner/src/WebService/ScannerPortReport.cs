@@ -109,8 +109,8 @@ namespace Scanner.WebService
                 m_number,
                 m_isConnected,
                 m_id,
-                Scanner.Server.Panel.GetDecoratedSoftwareVersion(m_fw),
-                Scanner.Server.Panel.GetDecoratedHardwareVersion(m_hw));
+                Scanner.Panel.GetDecoratedSoftwareVersion(m_fw),
+                Scanner.Panel.GetDecoratedHardwareVersion(m_hw));
         }
 
         /// <summary>

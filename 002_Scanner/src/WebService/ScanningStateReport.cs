@@ -13,7 +13,7 @@ namespace Scanner.WebService
             m_fw = fw;
             m_hw = hw;
             m_remainingTime = remainingTime;
-            m_reportType = ScannerReportType.CurrentScanningState;
+            m_reportType = 9;
         }
         public override bool IsServerReportRequired() { return true; }
         public override bool UpdateDb(Database database) { return true; }

@@ -1,5 +1,4 @@
 using Scanner.Console;
-using Scanner.Console.Requests;
 using Scanner.Server;
 using Scanner.WebService;
 using Scanner.Util;

@@ -2939,7 +2939,7 @@ namespace Scanner.Console.Remote
                 if (accessHwAllowed)
                 {
                     status = ActionStatus.Succeed;
-                    if (!session.console.setPpPortLed(session, ledNum, state == 0 ? LedState.LED_OFF : LedState.LED_GREEN))
+                    if (!session.console.setPpPortLed(session, ledNum, state == 0 ? LedState.off : LedState.on))
                     {
                         status = ActionStatus.Failed;
                         Log.Instance.WriteLine("Error performing setPpPortLed on scanner.", Log.Severity.Error);
@@ -2994,7 +2994,7 @@ namespace Scanner.Console.Remote
                 if (accessHwAllowed)
                 {
                     status = ActionStatus.Succeed;
-                    if (!session.console.setCcPortLed(session, ledNum, state == 0 ? LedState.LED_OFF : LedState.LED_GREEN))
+                    if (!session.console.setCcPortLed(session, ledNum, state == 0 ? LedState.off : LedState.on))
                     {
                         status = ActionStatus.Failed;
                         Log.Instance.WriteLine("Error performing setCcPortLed on scanner.", Log.Severity.Error);
@@ -3957,7 +3957,7 @@ namespace Scanner.Console.Remote
                 }
 
                 ActionStatus status = ActionStatus.Failed;
-                byte numOfPorts = Scanner.Hardware.Panel.DEFAULT_NUMBER_OF_PORTS;
+                byte numOfPorts = Scanner.Panel.DEFAULT_NUMBER_OF_PORTS;
                 TestResult[] res = new TestResult[numOfPorts];
                 if (accessHwAllowed)
                 {
@@ -3978,7 +3978,7 @@ namespace Scanner.Console.Remote
 
                 for (int i = 0; i < numOfPorts; i++)
                 {
-                    WriteShort((res[i] == Scanner.Hardware.TestResult.TEST_RESULT_PASS ? (short)1 : (short)0));
+                    WriteShort((res[i] == Scanner.Hardware.TestResult.Connected ? (short)1 : (short)0));
                 }
 
                 return true;
@@ -4972,9 +4972,9 @@ namespace Scanner.Console.Remote
 
                 List<ConsoleParameter> outputParameters = new List<ConsoleParameter>();
                 int i;
-                for (i = 0; i < Scanner.Hardware.Panel.DEFAULT_NUMBER_OF_PORTS; i++)
+                for (i = 0; i < Scanner.Panel.DEFAULT_NUMBER_OF_PORTS; i++)
                     outputParameters.Add(new ConsoleParameter("channelState" + i, typeof(int)));
-                for (i = Scanner.Hardware.Panel.DEFAULT_NUMBER_OF_PORTS; i < Scanner.Hardware.Panel.DEFAULT_NUMBER_OF_PORTS*2; i++)
+                for (i = Scanner.Panel.DEFAULT_NUMBER_OF_PORTS; i < Scanner.Panel.DEFAULT_NUMBER_OF_PORTS*2; i++)
                     outputParameters.Add(new ConsoleParameter("ADC" + i, typeof(int)));
 
                 Session session;
@@ -5003,9 +5003,9 @@ namespace Scanner.Console.Remote
 
                 List<ConsoleParameter> outputParameters = new List<ConsoleParameter>();
                 int i;
-                for (i = 0; i < Scanner.Hardware.Panel.DEFAULT_NUMBER_OF_PORTS; i++)
+                for (i = 0; i < Scanner.Panel.DEFAULT_NUMBER_OF_PORTS; i++)
                     outputParameters.Add(new ConsoleParameter("p2pState" + i, typeof(int)));
-                for (i = 0; i < Scanner.Hardware.Panel.DEFAULT_NUMBER_OF_PORTS; i++)
+                for (i = 0; i < Scanner.Panel.DEFAULT_NUMBER_OF_PORTS; i++)
                     outputParameters.Add(new ConsoleParameter("p2pADC" + i, typeof(int)));
 
                 Session session;
@@ -5033,7 +5033,7 @@ namespace Scanner.Console.Remote
 
                 List<ConsoleParameter> outputParameters = new List<ConsoleParameter>();
                 int i;
-                for (i = 0; i < Scanner.Hardware.Panel.DEFAULT_NUMBER_OF_PORTS; i++)
+                for (i = 0; i < Scanner.Panel.DEFAULT_NUMBER_OF_PORTS; i++)
                     outputParameters.Add(new ConsoleParameter("portState" + i, typeof(Int16)));
 
                 Session session;
@@ -5062,9 +5062,9 @@ namespace Scanner.Console.Remote
 
                 List<ConsoleParameter> outputParameters = new List<ConsoleParameter>();
                 int i;
-                for (i = 0; i < Scanner.Hardware.Panel.DEFAULT_NUMBER_OF_PORTS; i++)
+                for (i = 0; i < Scanner.Panel.DEFAULT_NUMBER_OF_PORTS; i++)
                     outputParameters.Add(new ConsoleParameter("inductorState" + i, typeof(int)));
-                for (i = 0; i < Scanner.Hardware.Panel.DEFAULT_NUMBER_OF_PORTS; i++)
+                for (i = 0; i < Scanner.Panel.DEFAULT_NUMBER_OF_PORTS; i++)
                     outputParameters.Add(new ConsoleParameter("inductorADC" + i, typeof(int)));
 
                 Session session;
@@ -5092,7 +5092,7 @@ namespace Scanner.Console.Remote
 
                 List<ConsoleParameter> outputParameters = new List<ConsoleParameter>();
                 int i;
-                for (i = 0; i < Scanner.Hardware.Panel.DEFAULT_NUMBER_OF_PORTS; i++)
+                for (i = 0; i < Scanner.Panel.DEFAULT_NUMBER_OF_PORTS; i++)
                     outputParameters.Add(new ConsoleParameter("inductorState" + i, typeof(int)));
 
                 Session session;
@@ -5122,9 +5122,9 @@ namespace Scanner.Console.Remote
 
                 List<ConsoleParameter> outputParameters = new List<ConsoleParameter>();
                 int i;
-                for (i = 0; i < Scanner.Hardware.Panel.DEFAULT_NUMBER_OF_PORTS; i++)
+                for (i = 0; i < Scanner.Panel.DEFAULT_NUMBER_OF_PORTS; i++)
                     outputParameters.Add(new ConsoleParameter("pcResult" + i, typeof(int)));
-                for (i= Scanner.Hardware.Panel.DEFAULT_NUMBER_OF_PORTS; i < Scanner.Hardware.Panel.DEFAULT_NUMBER_OF_PORTS*2; i++)
+                for (i= Scanner.Panel.DEFAULT_NUMBER_OF_PORTS; i < Scanner.Panel.DEFAULT_NUMBER_OF_PORTS*2; i++)
                     outputParameters.Add(new ConsoleParameter("pcp2pADC" + i, typeof(int)));
 
 
@@ -5152,9 +5152,9 @@ namespace Scanner.Console.Remote
 
                 List<ConsoleParameter> outputParameters = new List<ConsoleParameter>();
                 int i;
-                for (i = 0; i < Scanner.Hardware.Panel.DEFAULT_NUMBER_OF_PORTS; i++)
+                for (i = 0; i < Scanner.Panel.DEFAULT_NUMBER_OF_PORTS; i++)
                     outputParameters.Add(new ConsoleParameter("patchingResult" + i, typeof(int)));
-                for (i = 0; i < Scanner.Hardware.Panel.DEFAULT_NUMBER_OF_PORTS; i++)
+                for (i = 0; i < Scanner.Panel.DEFAULT_NUMBER_OF_PORTS; i++)
                     outputParameters.Add(new ConsoleParameter("patchingADC" + i, typeof(int)));
 
                 Session session;
@@ -5181,7 +5181,7 @@ namespace Scanner.Console.Remote
 
                 List<ConsoleParameter> outputParameters = new List<ConsoleParameter>();
                 int i;
-                for (i = 0; i < Scanner.Hardware.Panel.DEFAULT_NUMBER_OF_PORTS; i++)
+                for (i = 0; i < Scanner.Panel.DEFAULT_NUMBER_OF_PORTS; i++)
                     outputParameters.Add(new ConsoleParameter("patchingResult" + i, typeof(int)));
 
                 Session session;

@@ -29,7 +29,7 @@ namespace Scanner.Server.State
             else if (_stateMachine.m_serverModule.Scanner.GetCurrentScanCycleNumber() > 1)
             {
                 // try to move to another state only if server's state is "Install", otherwise there is no reason
-                if (UpdateScannerStateModule.Instance.ScannerStateAtServer == ScannerState.Idle ||
+                if (UpdateScannerStateModule.Instance.ScannerStateAtServer == ScannerState.NewInstallation ||
                     UpdateScannerStateModule.Instance.ScannerStateAtServer == ScannerState.QuickNewInstallation)
                 {
                     bool moveToTypicalState = false;
