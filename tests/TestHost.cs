@@ -15,6 +15,9 @@ namespace Scanner.Tests
     {
         public static readonly string InstallDir = Setup();
 
+        /// <summary>The checkout's top folder, two levels above tests/bin.</summary>
+        public static readonly string RepoDir = Path.GetFullPath(Path.Combine(Path.GetDirectoryName(typeof(TestHost).Assembly.Location), "..", ".."));
+
         static string Setup()
         {
             string root = Path.Combine(Path.GetTempPath(), "scanner-tests-" + Guid.NewGuid().ToString("N"));
