@@ -20,7 +20,7 @@ namespace Scanner.My
         /// <summary>
         /// The scan list file that Form2 and Lockout load when they open.
         /// </summary>
-        [UserScopedSetting]
+        [ApplicationScopedSetting]
         [DefaultSettingValue("FMP24.scanlist")]
         public string fmp24path
         {
