@@ -21,6 +21,7 @@ using System.Runtime.InteropServices;
 // COM, set the ComVisible attribute to true on that type.
 
 [assembly : ComVisible(false)]
+[assembly : InternalsVisibleTo("Scanner.Tests")]
 
 // The following GUID is for the ID of the typelib if this project is exposed to COM
 

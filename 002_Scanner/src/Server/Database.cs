@@ -250,6 +250,8 @@ namespace Scanner.Server
             catch (Exception e)
             {
                 Log.Instance.WriteLine("Error resetting DB from server. Error: " + e.Message, Log.Severity.Error);
+                // A table the local DB lacks fails in ExecuteResultSet; what was inserted is undone.
+                this.Rollback();
                 return false;
             }
             finally
