@@ -364,10 +364,11 @@ BOOL PanelLcd_ShowPanelInfo(int32_t type, uint8_t n) { return panel_lcd(type, n,
 BOOL PanelLcd_EraseLcd(int32_t type, uint8_t n) { return panel_lcd(type, n, "erase"); }
 BOOL PanelLcd_ShowLogo(int32_t type, uint8_t n, uint8_t brand) { return panel_lcd(type, n, "show-logo"); }
 
+/* The program ends with 3, which the host's start script takes as a reboot. */
 void RestartComputer(void)
 {
     event("RESTART");
-    exit(0);
+    exit(3);
 }
 
 /* ---- the remote console's factory calls: one selected panel and port pair a side ---- */
