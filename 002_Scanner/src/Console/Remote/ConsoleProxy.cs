@@ -5485,7 +5485,7 @@ namespace Scanner.Console.Remote
         {
             try
             {
-                byte[] buf = ASCIIEncoding.ASCII.GetBytes(str);
+                byte[] buf = ASCIIEncoding.ASCII.GetBytes(str + "\0");
                 bool retVal = TypedNetworkStreamImpl.writeString(m_stream, buf);
                 return retVal;
             }
