@@ -1,0 +1,106 @@
+using System.IO;
+using Xunit;
+
+namespace Scanner.Tests
+{
+    /// <summary>The five start modes, each from Main through the host start script on a panel file.</summary>
+    public class StartModeTests
+    {
+        public const string Panels = "scanner sw=0x21 hw=0x31\npanel PP1 hw=0x41 sw=0x12\npanel CC1 hw=0x41 sw=0x12\ncord PP1:3 CC1:5\noutlet PP1:3 devsw\n";
+
+        static string Db(string sql)
+        {
+            return Sqlite.Query(Path.Combine(ScannerHost.Install, "ScannerDB.sdf"), sql);
+        }
+
+        /// <summary>A NewInstallation run to its Typical state, leaving a database for the modes that resume.</summary>
+        public static void Install(string panels = Panels)
+        {
+            using (ScannerHost host = new ScannerHost("NewInstallation", panels))
+            {
+                host.WaitFor(() => host.Config.Contains("value=\"ResumeLastState\""), "the server to take the scanner image");
+            }
+        }
+
+        [Fact]
+        public void NewInstallationFindsPanelsWritesIdsAndScans()
+        {
+            using (ScannerHost host = new ScannerHost("NewInstallation", Panels))
+            {
+                host.WaitFor(() => host.Config.Contains("value=\"ResumeLastState\""), "the server to take the scanner image");
+                Assert.Contains("ID PP1 0x00000c", host.DeviceLog);
+                Assert.Contains("ID CC1 0x80000c", host.DeviceLog);
+                host.WaitFor(() => host.DeviceLog.Contains("LCD3 PP:1--- CC:1---"), "the panel map");
+                Assert.Equal("0|12\n1|8388620\n", Db("SELECT type, panel_id FROM scanner_port ORDER BY type"));
+                Assert.Equal("0|2|0|4|1|0\n", Db("SELECT * FROM patchcord"));
+                Assert.Equal("3\n", Db("SELECT outlet_status FROM outlet WHERE type=0 AND panel_port_num=2"));
+                Assert.Equal("0|2\n1|4\n", Db("SELECT type, panel_port_num FROM port_connector WHERE is_connected=1 ORDER BY type"));
+                Assert.Contains("MultiScannerReport ScannerPortReport", host.Server("reports.log"));
+            }
+        }
+
+        [Fact]
+        public void QuickNewInstallationFindsPanelsOnly()
+        {
+            using (ScannerHost host = new ScannerHost("QuickNewInstallation", Panels))
+            {
+                host.WaitFor(() => host.Config.Contains("value=\"ResumeLastState\""), "the server to take the scanner image");
+                Assert.Equal("0|12\n1|8388620\n", Db("SELECT type, panel_id FROM scanner_port ORDER BY type"));
+                Assert.Equal("", Db("SELECT * FROM patchcord"));
+            }
+        }
+
+        [Fact]
+        public void ResumeLastStateReloadsTheDatabase()
+        {
+            Install();
+            using (ScannerHost host = new ScannerHost("ResumeLastState", Panels))
+            {
+                // A command for a panel acks Invalid unless the panel was loaded from the database.
+                host.Queue("1", "<ScannerCommand xsi:type=\"PanelLedCommand\"><m_commandID>led</m_commandID><m_scannerPortType>CC</m_scannerPortType><m_number>1</m_number><m_ledState>true</m_ledState></ScannerCommand>");
+                host.WaitFor(() => host.Server("acks.log").Contains("led Succeeded"), "the command's ack");
+                Assert.Contains("START-UP: Resume last saved state", host.Log);
+                Assert.Contains("PANEL-LED CC1 on", host.DeviceLog);
+                Assert.DoesNotContain("ID CC1", host.DeviceLog);
+                host.WaitFor(() => host.DeviceLog.Contains("LCD4 SC12 3.1 2.3.15"), "the steady line: id, hardware and software versions");
+            }
+        }
+
+        [Fact]
+        public void ResumeFromServerRebuildsTheDatabaseFromTheServer()
+        {
+            string reset = File.ReadAllText(Path.Combine(TestHost.RepoDir, "tests", "reset.xml"));
+            // The server's row: panel 1234 on PP1, attached, hardware and firmware 0x40.
+            using (ScannerHost host = new ScannerHost("ResumeFromServer", "panel PP1 hw=0x40 sw=0x40 id=1234\n", h => File.WriteAllText(Path.Combine(h.State, "server", "reset.xml"), reset)))
+            {
+                host.WaitFor(() => host.Config.Contains("value=\"ResumeLastState\""), "the reset to finish");
+                // An attached panel gets the id the scanner generates for its port, written to the panel.
+                Assert.Equal("0|12|1\n", Db("SELECT type, panel_id, is_attached FROM scanner_port"));
+                Assert.Contains("ID PP1 0x00000c", host.DeviceLog);
+                Assert.Contains("ResetScannerFromServer", host.Server("requests.log"));
+            }
+        }
+
+        [Fact]
+        public void FactoryModeStartsWithoutScanning()
+        {
+            using (ScannerHost host = new ScannerHost("Factory", Panels))
+            {
+                host.WaitFor(() => host.DeviceLog.Contains("LCD4 FACTORY"), "the factory line");
+                Assert.Contains("WO PP off", host.DeviceLog);
+                Assert.Contains("START-UP: Factory", host.Log);
+                Assert.DoesNotContain("ID PP1", host.DeviceLog);
+            }
+        }
+
+        [Fact]
+        public void UnknownStartModeRunsOnlyTheConsoles()
+        {
+            using (ScannerHost host = new ScannerHost("Nothing", Panels))
+            {
+                host.WaitFor(() => RemoteConsole.LogIn() > 0, "the remote console");
+                Assert.DoesNotContain("START-UP", host.Log);
+            }
+        }
+    }
+}
