@@ -11,15 +11,24 @@ namespace Scanner.Tests
     /// panel file, a live stdin, the device event log, the server stand-in's folder and the install
     /// folder to watch.
     /// </summary>
-    sealed class ScannerHost : IDisposable
+    public sealed class ScannerHost : IDisposable
     {
         public const string Install = "/Mounted Volume/Scanner_2_3_15";
-        public readonly string State = Path.Combine(Path.GetTempPath(), "scanner-host-" + Guid.NewGuid().ToString("N"));
+        public readonly string State;
         readonly Process process;
 
-        public ScannerHost(string mode, string panels, Action<ScannerHost> beforeStart = null)
+        /// <summary>
+        /// Starts the program on the panels given. A state folder of an earlier host stands for the
+        /// same device (its panels keep the ids written to them); its logs start anew.
+        /// </summary>
+        public ScannerHost(string mode, string panels, Action<ScannerHost> beforeStart = null, string state = null)
         {
+            State = state ?? Path.Combine(Path.GetTempPath(), "scanner-host-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(Path.Combine(State, "server", "queue"));
+            foreach (string log in new[] { "device.log", "server/requests.log", "server/acks.log", "server/reports.log" })
+            {
+                File.Delete(Path.Combine(State, log));
+            }
             File.WriteAllText(PanelFile, panels);
             if (Directory.Exists(Path.Combine(Install, "Log")))
             {

@@ -14,11 +14,12 @@ namespace Scanner.Tests
         }
 
         /// <summary>A NewInstallation run to its Typical state, leaving a database for the modes that resume.</summary>
-        public static void Install(string panels = Panels)
+        public static string Install(string panels = Panels)
         {
             using (ScannerHost host = new ScannerHost("NewInstallation", panels))
             {
                 host.WaitFor(() => host.Config.Contains("value=\"ResumeLastState\""), "the server to take the scanner image");
+                return host.State;
             }
         }
 
@@ -53,8 +54,8 @@ namespace Scanner.Tests
         [Fact]
         public void ResumeLastStateReloadsTheDatabase()
         {
-            Install();
-            using (ScannerHost host = new ScannerHost("ResumeLastState", Panels))
+            string device = Install();
+            using (ScannerHost host = new ScannerHost("ResumeLastState", Panels, null, device))
             {
                 // A command for a panel acks Invalid unless the panel was loaded from the database.
                 host.Queue("1", "<ScannerCommand xsi:type=\"PanelLedCommand\"><m_commandID>led</m_commandID><m_scannerPortType>CC</m_scannerPortType><m_number>1</m_number><m_ledState>true</m_ledState></ScannerCommand>");

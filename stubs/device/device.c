@@ -20,7 +20,8 @@
  * SCANSIM_OUT names the event log (standard error when unset): one line an event, e.g.
  * "LED PP1:3 on", "WO PP1", "STATUS LED1 on", "ID CC1 0x80000c", "PANEL-LCD CC1 show-panel-info",
  * "LCD3 PP:1--- CC:1---", "CLOCK 2026-12-13 10:00:00", "RESTART".
- * A panel id written by setPanelID is kept until the file gives the panel another id or drops it.
+ * A panel keeps the id setPanelID writes, as its memory would, in "<SCANSIM_IN>.ids" across runs,
+ * until the panel file drops the panel; an id= in the panel file sets the id each time it is read.
  */
 #include <ctype.h>
 #include <dirent.h>
@@ -99,15 +100,42 @@ static int value_of(const char *line, const char *key, int *value)
     return 1;
 }
 
+/* The ids the panels keep: "<SCANSIM_IN>.ids", one "PP1 0x00000c" line a panel. */
+static FILE *ids_file(const char *mode)
+{
+    const char *in = getenv("SCANSIM_IN");
+    char path[4096];
+    if (!in) return NULL;
+    snprintf(path, sizeof path, "%s.ids", in);
+    return fopen(path, mode);
+}
+
+static void save_ids(void)
+{
+    FILE *f = ids_file("w");
+    if (!f) return;
+    for (int t = 0; t < 2; t++)
+        for (int n = 0; n < PANELS; n++)
+            if (panel[t][n].present && panel[t][n].has_id) fprintf(f, "%s%d 0x%06x\n", side(t), n + 1, panel[t][n].id);
+    fclose(f);
+}
+
 static void parse(FILE *f)
 {
-    int old_id[2][PANELS], old_has[2][PANELS], old_present[2][PANELS];
+    int old_id[2][PANELS], old_has[2][PANELS];
+    static int first = 1;
     for (int t = 0; t < 2; t++)
         for (int n = 0; n < PANELS; n++) {
             old_id[t][n] = panel[t][n].id;
-            old_has[t][n] = panel[t][n].has_id;
-            old_present[t][n] = panel[t][n].present;
+            old_has[t][n] = panel[t][n].present && panel[t][n].has_id;
         }
+    FILE *kept = first ? ids_file("r") : NULL;
+    char place[16];
+    int t, n, port, v;
+    while (kept && fscanf(kept, "%15s %i", place, &v) == 2)
+        if (parse_place(place, &t, &n, &port)) { old_id[t][n] = v; old_has[t][n] = 1; }
+    if (kept) fclose(kept);
+    first = 0;
     memset(panel, 0, sizeof panel);
     ncords = np2p = nkeys = next_key = 0;
     char line[512], word[64], a[64], b[64];
@@ -115,7 +143,7 @@ static void parse(FILE *f)
         char *hash = strchr(line, '#');
         if (hash) *hash = 0;
         if (sscanf(line, "%63s", word) != 1) continue;
-        int t, n, port, t2, n2, port2, v;
+        int t2, n2, port2;
         if (!strcmp(word, "scanner")) {
             value_of(line, "sw=", &scanner_sw);
             value_of(line, "hw=", &scanner_hw);
@@ -127,7 +155,7 @@ static void parse(FILE *f)
             if (value_of(line, "id=", &v)) {
                 panel[t][n].id = v;
                 panel[t][n].has_id = 1;
-            } else if (old_present[t][n] && old_has[t][n]) {
+            } else if (old_has[t][n]) {
                 panel[t][n].id = old_id[t][n];
                 panel[t][n].has_id = 1;
             }
@@ -155,6 +183,7 @@ static void parse(FILE *f)
         panel[0][cords[i][0]].use[cords[i][1]] = 1;
         panel[1][cords[i][2]].use[cords[i][3]] = 1;
     }
+    save_ids();
 }
 
 /* Reads the input file again when it changed; call with the lock held. */
@@ -221,7 +250,7 @@ BOOL setPanelID(int32_t type, uint8_t n, const uint8_t *id)
     BOOL r;
     LOCKED(r = present(type, n);
            if (r) { panel[type][n].id = id[0] | id[1] << 8 | id[2] << 16; panel[type][n].has_id = 1;
-                    event("ID %s%d 0x%06x", side(type), n + 1, panel[type][n].id); });
+                    event("ID %s%d 0x%06x", side(type), n + 1, panel[type][n].id); save_ids(); });
     return r;
 }
 
