@@ -18,11 +18,7 @@ namespace Scanner.Tests
         public CommandHost()
         {
             Host = new ScannerHost("ResumeLastState", Panels, null, StartModeTests.Install(Panels));
-            foreach (string side in new[] { "PP", "CC" })
-            {
-                Assert.Equal("Succeeded", Run("ScannerPortAttachCommand", Port(side, 1) + "<m_isAttached>true</m_isAttached><m_connectType>CrossConnect</m_connectType><m_numOfPortsInPanel>24</m_numOfPortsInPanel>"));
-                Assert.Equal("Succeeded", Run("ScannerPortActivateCommand", Port(side, 1) + "<m_isActive>true</m_isActive>" + PortsTable(24)));
-            }
+            CommandHostSteps.AttachAndActivate(Host);
         }
 
         public static string Port(string side, int number)
@@ -55,11 +51,7 @@ namespace Scanner.Tests
         /// <summary>Queues a command and waits for its final acknowledgement.</summary>
         public string Run(string type, string fields)
         {
-            string id = "c" + (++next);
-            Host.Queue(id, "<ScannerCommand xsi:type=\"" + type + "\"><m_commandID>" + id + "</m_commandID>" + fields + "</ScannerCommand>");
-            Regex ack = new Regex("^" + id + " (?!Received)(\\w+)$", RegexOptions.Multiline);
-            Host.WaitFor(() => ack.IsMatch(Host.Server("acks.log")), "the ack of " + type);
-            return ack.Match(Host.Server("acks.log")).Groups[1].Value;
+            return CommandHostSteps.Run(Host, "c" + (++next), type, fields);
         }
 
         public string Db(string sql)

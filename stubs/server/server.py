@@ -12,6 +12,7 @@ The folder holds what a user hands it and what it records:
   reports.log   every report received: "<method> <xsi:type>" and then the report's XML on one line
   requests.log  one line a call: "<time> <method>" and its scalar arguments
   reset.xml     the DataSet that ResetScannerFromServer returns (an empty scanner_port table if absent)
+  refuse        while this file exists, the calls that answer with a number answer -1 (refused)
 It accepts any scanner id and activation key. The replies that say whether the server has data for
 the scanner give the number of queued commands.
 """
@@ -73,7 +74,7 @@ def answer(method, body):
         elif method in ("ScannerReport", "MultiScannerReport"):
             for m in re.finditer(r'<(report|ScannerReport) xsi:type="(\w+)".*?</\1>', body, re.S):
                 append("reports.log", "{} {}\n{}".format(method, m.group(2), m.group(0).replace("\n", " ")))
-        return str(len(queued()))
+        return "-1" if os.path.exists(path("refuse")) else str(len(queued()))
     if method == "GetWaitingCommands":
         commands = []
         for f in queued():
