@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Text;
 using System.Threading;
 using Xunit;
 
@@ -16,6 +17,7 @@ namespace Scanner.Tests
         public const string Install = "/Mounted Volume/Scanner_2_3_15";
         public readonly string State;
         readonly Process process;
+        readonly StringBuilder output = new StringBuilder();
 
         /// <summary>
         /// Starts the program on the panels given. A state folder of an earlier host stands for the
@@ -47,12 +49,24 @@ namespace Scanner.Tests
             start.EnvironmentVariables.Remove("SCANSIM_OUT");
             start.EnvironmentVariables.Remove("MONO_REGISTRY_PATH");
             process = Process.Start(start);
-            process.OutputDataReceived += (s, e) => { };
-            process.BeginOutputReadLine();
+            new Thread(() =>
+            {
+                int c;
+                while ((c = process.StandardOutput.Read()) >= 0)
+                {
+                    lock (output)
+                    {
+                        output.Append((char)c);
+                    }
+                }
+            }) { IsBackground = true }.Start();
             WaitFor(() => DeviceLog.Length > 0, "the program to start");
         }
 
         public string PanelFile { get { return Path.Combine(State, "panels.txt"); } }
+
+        /// <summary>What the program printed: the keyboard console's prompts and replies.</summary>
+        public string Output { get { lock (output) { return output.ToString(); } } }
 
         public string DeviceLog { get { return Read(Path.Combine(State, "device.log")); } }
 

@@ -353,6 +353,11 @@ namespace System.Data.SqlServerCe
 
         public bool IsClosed { get; private set; }
 
+        public int FieldCount
+        {
+            get { return _table.Columns.Count; }
+        }
+
         public bool Read()
         {
             if (IsClosed)

@@ -32,6 +32,7 @@
 #include <string.h>
 #include <sys/stat.h>
 #include <pthread.h>
+#include <unistd.h>
 
 typedef int32_t BOOL;
 typedef struct { uint8_t sw, hw, ports; } panel_info;
@@ -445,6 +446,9 @@ static BOOL panel_p2p(int type, int32_t *result, int32_t *adc)
     return r;
 }
 
+BOOL getPpPanel(int32_t *result) { int32_t adc; return panel_result(0, result, &adc); }
+BOOL getCcPanel(int32_t *result) { int32_t adc; return panel_result(1, result, &adc); }
+void Delay(int32_t ms) { usleep((useconds_t)ms * 1000); }
 BOOL getPpPanelResult(int32_t *result, int32_t *adc) { return panel_result(0, result, adc); }
 BOOL getCcPanelResult(int32_t *result, int32_t *adc) { return panel_result(1, result, adc); }
 BOOL getPpPanelP2P(int32_t *result, int32_t *adc) { return panel_p2p(0, result, adc); }

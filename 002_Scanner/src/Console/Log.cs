@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Text;
 using System.IO;
 using System.Threading;
@@ -199,7 +200,14 @@ namespace Scanner.Console
 
                 m_file.Position = startFilePosition;
 
-                buf = m_input.ReadLine();
+                // Read byte by byte, so the position after the line is exact.
+                List<byte> line = new List<byte>();
+                int b;
+                while ((b = m_file.ReadByte()) >= 0 && b != '\n')
+                {
+                    line.Add((byte)b);
+                }
+                buf = Encoding.UTF8.GetString(line.ToArray()).TrimEnd('\r');
 
                 startFilePosition = m_file.Position;
             }   // lock

@@ -1,4 +1,5 @@
 using System;
+using System.Text.RegularExpressions;
 using Scanner.Console.Remote;
 
 namespace Scanner.Console
@@ -19,8 +20,7 @@ namespace Scanner.Console
         }
 
         /// <summary>
-        /// Only this constructor searches by text, but next() only tests strings in severity mode,
-        /// so here it returns no line.
+        /// Searches by text: the lines that match the regular expression.
         /// </summary>
         public LogFileIterator(String searchString)
         {
@@ -37,15 +37,14 @@ namespace Scanner.Console
         {
             Int32 i;
 
-            // Assumes Error is the highest severity and that the names are numbered from zero; the
-            // loop starts at 0, not at minTSeverity, so the count decides how many names are used.
+            // The severities from minTSeverity up to Error.
             Int32 size = ((Int32)Log.Severity.Error - (Int32)minTSeverity) + 1;
 
             m_searchStrings = new String[size];
 
             for (i = 0; i < size; i++)
             {
-                Object enumVal = Enum.ToObject(typeof(Log.Severity), i);
+                Object enumVal = Enum.ToObject(typeof(Log.Severity), (Int32)minTSeverity + i);
                 m_searchStrings[i] = enumVal.ToString();
             }
 
@@ -56,7 +55,7 @@ namespace Scanner.Console
         {
             try
             {
-                Int32 resIndexOf = 0, i;
+                Int32 i;
                 while (true)
                 {
                     // The file position is advanced by reference, so the iterator resumes where
@@ -72,17 +71,18 @@ namespace Scanner.Console
                     }
                     if (m_searchBySeverities)
                     {
+                        // A log line starts with the first letter of its severity and two spaces.
                         for (i = 0; i < m_searchStrings.Length; ++i)
                         {
-                            resIndexOf = currentLine.IndexOf(m_searchStrings[i]);
-                            // Since resIndexOf + Length equals Length only when resIndexOf is 0, a
-                            // line matches only when it starts with the severity name.
-                            if (resIndexOf >= 0 &&
-                                m_searchStrings[i].Length == resIndexOf + m_searchStrings[i].Length)
+                            if (currentLine.StartsWith(m_searchStrings[i].Substring(0, 1) + "  "))
                             {
                                 return true;
                             }
                         }
+                    }
+                    else if (Regex.IsMatch(currentLine, m_searchStrings[0]))
+                    {
+                        return true;
                     }
                 }
             }

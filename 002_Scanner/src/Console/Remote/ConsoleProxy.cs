@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Data.SqlServerCe;
 using System.Text;
 using Scanner.Util;
 using Scanner.Hardware;
@@ -124,8 +125,8 @@ namespace Scanner.Console.Remote
             _methods.Add(Method.renewIp, new ConsoleMethod(Method.renewIp, false, false, RenewIp));
             _methods.Add(Method.testPortUseType1, new ConsoleMethod(Method.testPortUseType1, true, true, TestPortUseType1));
             _methods.Add(Method.testPanelPortsLeds, new ConsoleMethod(Method.testPanelPortsLeds, true, true, TestPanelPortsLeds));
-            _methods.Add(Method.executeScenario, new ConsoleMethod(Method.executeScenario, false, true));
-            _methods.Add(Method.uploadScenario, new ConsoleMethod(Method.uploadScenario, false, true));
+            _methods.Add(Method.executeScenario, new ConsoleMethod(Method.executeScenario, false, true, ExecuteScenario));
+            _methods.Add(Method.uploadScenario, new ConsoleMethod(Method.uploadScenario, false, true, UploadScenario));
 
             _methods.Add(Method.updateLcdFirmware, new ConsoleMethod(Method.updateLcdFirmware, false, true, UpdateLcdFirmware));
             _methods.Add(Method.getLcdInfo, new ConsoleMethod(Method.getLcdInfo, false, true, GetLcdInfo));
@@ -922,11 +923,58 @@ namespace Scanner.Console.Remote
             return true;
         }
 
+        /// <summary>
+        /// logFile, logFile_string (a filter read from the client) and logFile_sevirity (the least
+        /// severity, an int): the count of matching log lines, each line, then the status.
+        /// </summary>
         private bool LogFile(int sessionId, bool accessHwAllowed)
         {
             try
             {
+                Session session = GetSession(sessionId);
+                LogFileIterator lines;
+                if (_currentFunctionName == Method.logFile_string.ToString())
+                {
+                    string filter;
+                    if (!ReadString(out filter, Max_String_Size))
+                    {
+                        Log.Instance.WriteLine("Error reading log filter (logFile_string).", Log.Severity.Error);
+                        return false;
+                    }
+                    lines = session.console.LogFile(session, filter);
+                }
+                else if (_currentFunctionName == Method.logFile_sevirity.ToString())
+                {
+                    int severity;
+                    if (!ReadInt(out severity))
+                    {
+                        Log.Instance.WriteLine("Error reading log severity (logFile_sevirity).", Log.Severity.Error);
+                        return false;
+                    }
+                    lines = session.console.LogFile(session, (Log.Severity)severity);
+                }
+                else
+                {
+                    lines = session.console.LogFile(session);
+                }
 
+                List<string> found = new List<string>();
+                while (lines.next())
+                {
+                    found.Add(lines.currentLine);
+                }
+                WriteInt(found.Count);
+                foreach (string line in found)
+                {
+                    WriteString(line);
+                }
+                WriteInt((int)ActionStatus.Succeed);
+            }
+            catch (ThreadAbortException) { }
+            catch (Exception ex)
+            {
+                Log.Instance.WriteLine("Error reading the log, error:" + ex.Message, Log.Severity.Error);
+                return false;
             }
             finally
             {
@@ -935,11 +983,58 @@ namespace Scanner.Console.Remote
             return true;
         }
 
+        /// <summary>
+        /// Runs a query read from the client: the count of rows and of columns, every value as a
+        /// string row by row, then the status.
+        /// </summary>
         private bool ExecuteQuery(int sessionId, bool accessHwAllowed)
         {
             try
             {
-
+                string sql;
+                if (!ReadString(out sql, Max_String_Size))
+                {
+                    Log.Instance.WriteLine("Error reading sql (executeQuery).", Log.Severity.Error);
+                    return false;
+                }
+                Session session = GetSession(sessionId);
+                SqlCeDataReader data;
+                List<string[]> rows = new List<string[]>();
+                int columns = 0;
+                ActionStatus status = ActionStatus.Failed;
+                if (session.console.executeQuery(session, sql, out data))
+                {
+                    using (data)
+                    {
+                        columns = data.FieldCount;
+                        while (data.Read())
+                        {
+                            string[] row = new string[columns];
+                            for (int i = 0; i < columns; i++)
+                            {
+                                row[i] = Convert.ToString(data.GetValue(i));
+                            }
+                            rows.Add(row);
+                        }
+                    }
+                    status = ActionStatus.Succeed;
+                }
+                WriteInt(rows.Count);
+                WriteInt(columns);
+                foreach (string[] row in rows)
+                {
+                    foreach (string value in row)
+                    {
+                        WriteString(value);
+                    }
+                }
+                WriteInt((int)status);
+            }
+            catch (ThreadAbortException) { }
+            catch (Exception ex)
+            {
+                Log.Instance.WriteLine("Error executing query, error:" + ex.Message, Log.Severity.Error);
+                return false;
             }
             finally
             {
@@ -948,11 +1043,81 @@ namespace Scanner.Console.Remote
             return true;
         }
 
+        /// <summary>Runs a statement read from the client: the count of rows it changed, then the status.</summary>
         private bool ExecuteNonQuery(int sessionId, bool accessHwAllowed)
         {
             try
             {
-                
+                string sql;
+                if (!ReadString(out sql, Max_String_Size))
+                {
+                    Log.Instance.WriteLine("Error reading sql (executeNonQuery).", Log.Severity.Error);
+                    return false;
+                }
+                Session session = GetSession(sessionId);
+                int rows;
+                ActionStatus status = session.console.executeNonQuery(session, sql, out rows) ? ActionStatus.Succeed : ActionStatus.Failed;
+                WriteInt(rows);
+                WriteInt((int)status);
+            }
+            catch (ThreadAbortException) { }
+            catch (Exception ex)
+            {
+                Log.Instance.WriteLine("Error executing non query, error:" + ex.Message, Log.Severity.Error);
+                return false;
+            }
+            finally
+            {
+                Close();
+            }
+            return true;
+        }
+
+        /// <summary>Loads the scenario file whose path the client sends: the message, then the status.</summary>
+        private bool UploadScenario(int sessionId, bool accessHwAllowed)
+        {
+            try
+            {
+                string path;
+                if (!ReadString(out path, Max_String_Size))
+                {
+                    Log.Instance.WriteLine("Error reading scenario path (uploadScenario).", Log.Severity.Error);
+                    return false;
+                }
+                string msg;
+                ActionStatus status = Scanner.Console.Scenario.Scenario.LoadNewScenario(path, out msg) ? ActionStatus.Succeed : ActionStatus.Failed;
+                WriteString(msg);
+                WriteInt((int)status);
+            }
+            catch (ThreadAbortException) { }
+            catch (Exception ex)
+            {
+                Log.Instance.WriteLine("Error uploading scenario, error:" + ex.Message, Log.Severity.Error);
+                return false;
+            }
+            finally
+            {
+                Close();
+            }
+            return true;
+        }
+
+        /// <summary>Runs the loaded scenario on the hardware: its output, then the status.</summary>
+        private bool ExecuteScenario(int sessionId, bool accessHwAllowed)
+        {
+            try
+            {
+                Session session = GetSession(sessionId);
+                string msg;
+                Scanner.Console.Scenario.Scenario.Execute(session.console.scanner.HardwareState, out msg);
+                WriteString(msg);
+                WriteInt((int)ActionStatus.Succeed);
+            }
+            catch (ThreadAbortException) { }
+            catch (Exception ex)
+            {
+                Log.Instance.WriteLine("Error executing scenario, error:" + ex.Message, Log.Severity.Error);
+                return false;
             }
             finally
             {

@@ -10,6 +10,11 @@ namespace Scanner.Console.Scenario
     /// One step of a hardware test scenario read from XML, with XmlAttribute fields mapped from
     /// element attributes. Steps append their result to msg, ending with "&lt;br/&gt;".
     /// </summary>
+    [XmlInclude(typeof(Delay)), XmlInclude(typeof(SelectPpPanel)), XmlInclude(typeof(SelectCcPanel)), XmlInclude(typeof(SelectPpPort)),
+     XmlInclude(typeof(SelectCcPort)), XmlInclude(typeof(SetPp)), XmlInclude(typeof(SetCc)), XmlInclude(typeof(SetScanner)),
+     XmlInclude(typeof(GetPp)), XmlInclude(typeof(GetCc)), XmlInclude(typeof(GetScanner)), XmlInclude(typeof(GetPpP2P)),
+     XmlInclude(typeof(GetCcP2P)), XmlInclude(typeof(GetPpPCP2PLow)), XmlInclude(typeof(GetCcPCP2PLow)),
+     XmlInclude(typeof(GetPpPCP2PHigh)), XmlInclude(typeof(GetCcPCP2PHigh))]
     public abstract class ScenarioCommand
     {
         /* Return true to continue processing commands */

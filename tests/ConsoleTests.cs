@@ -1,0 +1,307 @@
+using System;
+using System.IO;
+using Xunit;
+
+namespace Scanner.Tests
+{
+    /// <summary>A scanner in Factory mode on PP1 and CC1 with a cord, for the remote console.</summary>
+    public sealed class FactoryHost : IDisposable
+    {
+        public readonly ScannerHost Host = new ScannerHost("Factory", StartModeTests.Panels + "adc 512\n");
+
+        public void Dispose()
+        {
+            Host.Dispose();
+        }
+    }
+
+    /// <summary>The remote console's method groups, called over TCP as a client calls them.</summary>
+    public class ConsoleTests : IClassFixture<FactoryHost>
+    {
+        readonly ScannerHost host;
+        int session;
+
+        public ConsoleTests(FactoryHost factory)
+        {
+            host = factory.Host;
+            host.WaitFor(() => (session = RemoteConsole.LogIn()) > 0, "the remote console");
+        }
+
+        [Fact]
+        public void SessionsLogInAndOut()
+        {
+            Assert.True(session > 0);
+            using (RemoteConsole c = new RemoteConsole(2))
+            {
+                Assert.Equal(0, c.ReadInt());
+            }
+            // After logOut no session is known, and a call that needs one is told so.
+            using (RemoteConsole c = new RemoteConsole(97).Int(session))
+            {
+                Assert.Equal(1, c.ReadInt());
+            }
+            using (RemoteConsole c = new RemoteConsole(1).String("admin").String("wrong"))
+            {
+                Assert.Equal(3, c.ReadInt());
+            }
+            using (RemoteConsole c = new RemoteConsole(1).String("nobody").String("admin"))
+            {
+                Assert.Equal(3, c.ReadInt());
+            }
+        }
+
+        [Fact]
+        public void VersionsAndInfo()
+        {
+            using (RemoteConsole c = RemoteConsole.Call(97, session))
+            {
+                Assert.Equal("2.3.15", c.ReadString());
+                Assert.Equal(1, c.ReadInt());
+            }
+            using (RemoteConsole c = RemoteConsole.Call(56, session))
+            {
+                Assert.Equal("2.1", c.ReadString());
+                Assert.Equal("3.1", c.ReadString());
+                c.ReadInt();
+                Assert.Equal(1, c.ReadInt());
+            }
+        }
+
+        [Fact]
+        public void ConfigurationIsReadAndSet()
+        {
+            using (RemoteConsole c = RemoteConsole.Call(10, session).String("PORT_DELAY").String("7"))
+            {
+                Assert.Equal(1, c.ReadInt());
+            }
+            using (RemoteConsole c = RemoteConsole.Call(11, session))
+            {
+                int n = c.ReadInt();
+                string found = null;
+                for (int i = 0; i < n; i++)
+                {
+                    string key = c.ReadString(), value = c.ReadString();
+                    if (key == "PORT_DELAY")
+                    {
+                        found = value;
+                    }
+                }
+                Assert.Equal("7", found);
+                Assert.Equal(1, c.ReadInt());
+            }
+        }
+
+        [Fact]
+        public void RecreateDatabaseEmptiesTheTables()
+        {
+            string db = Path.Combine(ScannerHost.Install, "ScannerDB.sdf");
+            Sqlite.Query(db, "INSERT INTO command_ack_archive VALUES ('x', 1)");
+            using (RemoteConsole c = RemoteConsole.Call(8, session))
+            {
+                Assert.Equal(1, c.ReadInt());
+            }
+            Assert.Equal("0\n", Sqlite.Query(db, "SELECT count(*) FROM command_ack_archive"));
+        }
+
+        [Fact]
+        public void ActivateAndDeactivateTheScanner()
+        {
+            foreach (int method in new[] { 21, 20 })
+            {
+                using (RemoteConsole c = RemoteConsole.Call(method, session))
+                {
+                    Assert.Equal(1, c.ReadInt());
+                }
+            }
+        }
+
+        [Fact]
+        public void FactoryHardwareCalls()
+        {
+            using (RemoteConsole c = RemoteConsole.Call(15, session).Byte(0).Byte(1))
+            {
+                Assert.Equal(1, c.ReadInt());
+                Assert.Equal(1, c.ReadInt());
+            }
+            // The panel id is written to the selected panel and read back.
+            using (RemoteConsole c = RemoteConsole.Call(23, session).Byte(1))
+            {
+                Assert.Equal(1, c.ReadInt());
+            }
+            using (RemoteConsole c = RemoteConsole.Call(37, session).Int(0x123456))
+            {
+                Assert.Equal(1, c.ReadInt());
+            }
+            using (RemoteConsole c = RemoteConsole.Call(39, session))
+            {
+                Assert.Equal(0x123456, c.ReadInt());
+                Assert.Equal(1, c.ReadInt());
+            }
+            Assert.Contains("ID PP1 0x123456", host.DeviceLog);
+        }
+
+        [Fact]
+        public void LedsAndLedTests()
+        {
+            using (RemoteConsole c = RemoteConsole.Call(18, session).Byte(1).Byte(1).Byte(1).Int(1))
+            {
+                Assert.Equal(1, c.ReadInt());
+            }
+            Assert.Contains("PANEL-LED CC1 on", host.DeviceLog);
+        }
+
+        [Fact]
+        public void ProductionTestPortUse()
+        {
+            using (RemoteConsole c = RemoteConsole.Call(81, session).Byte(1).Byte(1).Byte(0))
+            {
+                Assert.Equal(1, c.ReadInt());
+                short[] ports = new short[24];
+                for (int i = 0; i < ports.Length; i++)
+                {
+                    ports[i] = c.ReadShort();
+                }
+                // The cord's end, CC1:5, is the one port in use.
+                Assert.Equal(1, ports[4]);
+                Assert.Equal(0, ports[5]);
+            }
+        }
+
+        [Fact]
+        public void LogIsReadFilteredAndCleared()
+        {
+            using (RemoteConsole c = RemoteConsole.Call(4, session).String("START-UP: .*"))
+            {
+                Assert.Equal(1, c.ReadInt());
+                Assert.EndsWith("START-UP: Factory", c.ReadString());
+                Assert.Equal(1, c.ReadInt());
+            }
+            using (RemoteConsole c = RemoteConsole.Call(5, session).Int(3))
+            {
+                int n = c.ReadInt();
+                for (int i = 0; i < n; i++)
+                {
+                    Assert.StartsWith("C  ", c.ReadString());
+                }
+                Assert.Equal(1, c.ReadInt());
+            }
+            using (RemoteConsole c = RemoteConsole.Call(52, session))
+            {
+                Assert.Equal(1, c.ReadInt());
+            }
+            using (RemoteConsole c = RemoteConsole.Call(4, session).String("START-UP"))
+            {
+                Assert.Equal(0, c.ReadInt());
+            }
+        }
+
+        [Fact]
+        public void QueriesOnTheDatabase()
+        {
+            using (RemoteConsole c = RemoteConsole.Call(13, session).String("INSERT INTO command_ack_archive VALUES ('q1', 2)"))
+            {
+                Assert.Equal(1, c.ReadInt());
+                Assert.Equal(1, c.ReadInt());
+            }
+            using (RemoteConsole c = RemoteConsole.Call(14, session).String("SELECT command_id, status FROM command_ack_archive WHERE command_id = 'q1'"))
+            {
+                Assert.Equal(1, c.ReadInt());
+                Assert.Equal(2, c.ReadInt());
+                Assert.Equal("q1", c.ReadString());
+                Assert.Equal("2", c.ReadString());
+                Assert.Equal(1, c.ReadInt());
+            }
+        }
+
+        [Fact]
+        public void ScenarioIsUploadedAndRun()
+        {
+            string file = Path.Combine(host.State, "upload.xml");
+            File.WriteAllText(file, "<Scenario><m_commands><ScenarioCommand xsi:type=\"SelectPpPanel\" port=\"0\" xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\" /><ScenarioCommand xsi:type=\"GetScanner\" xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\" /></m_commands></Scenario>");
+            using (RemoteConsole c = RemoteConsole.Call(65, session).String(file))
+            {
+                Assert.Equal("", c.ReadString());
+                Assert.Equal(1, c.ReadInt());
+            }
+            using (RemoteConsole c = RemoteConsole.Call(64, session))
+            {
+                Assert.NotEqual("", c.ReadString());
+                Assert.Equal(1, c.ReadInt());
+            }
+        }
+
+        [Fact]
+        public void FirmwareUpdateReachesTheDevice()
+        {
+            string file = Path.Combine(host.State, "fw.bin");
+            File.WriteAllBytes(file, new byte[300]);
+            using (RemoteConsole c = RemoteConsole.Call(48, session).String(file))
+            {
+                Assert.Equal(1, c.ReadInt());
+            }
+            host.WaitFor(() => host.DeviceLog.Contains("FIRMWARE scanner 300 bytes"), "the firmware at the device");
+        }
+
+        [Fact]
+        public void LicenceGuidAndARefusedLicence()
+        {
+            using (RemoteConsole c = RemoteConsole.Call(98, session))
+            {
+                Assert.Equal(Guid.Empty.ToString(), c.ReadString());
+                Assert.Equal(1, c.ReadInt());
+            }
+            using (RemoteConsole c = RemoteConsole.Call(100, session).String("not-the-management-key").String("12").String(Guid.NewGuid().ToString()))
+            {
+                Assert.Equal(0, c.ReadInt());
+            }
+        }
+
+        [Fact]
+        public void RenewIp()
+        {
+            using (RemoteConsole c = new RemoteConsole(80))
+            {
+                Assert.Equal(0, c.ReadInt());
+            }
+            // With DHCP off the address stays; the front LCD tells of the renewal.
+            host.WaitFor(() => host.DeviceLog.Contains("LCD4 Renewing IP Address"), "the renewal on the LCD");
+        }
+    }
+
+    /// <summary>The console outside Factory mode, and the keyboard console.</summary>
+    public class ConsoleGateTests
+    {
+        [Fact]
+        public void FactoryCallsAreRefusedOutsideFactoryMode()
+        {
+            using (ScannerHost host = new ScannerHost("Nothing", StartModeTests.Panels))
+            {
+                int session = 0;
+                host.WaitFor(() => (session = RemoteConsole.LogIn()) > 0, "the remote console");
+                using (RemoteConsole c = RemoteConsole.Call(15, session).Byte(0).Byte(1))
+                {
+                    Assert.Equal(0, c.ReadInt());
+                    Assert.Equal(0, c.ReadInt());
+                }
+            }
+        }
+
+        [Fact]
+        public void KeyboardConsole()
+        {
+            using (ScannerHost host = new ScannerHost("Factory", StartModeTests.Panels))
+            {
+                host.WaitFor(() => host.Output.Contains(">"), "the prompt");
+                host.Type("logon");
+                host.Type("traceon");
+                host.WaitFor(() => host.Output.Contains("T  "), "traces on the screen");
+                host.Type("hal");
+                host.Type("pp13010203");
+                host.WaitFor(() => host.Output.Contains("Reply: 1312"), "the panel's reply");
+                host.Type("exit");
+                host.Type("exit");
+                host.WaitFor(() => host.DeviceLog.Contains("RESTART"), "the restart");
+            }
+        }
+    }
+}
