@@ -257,6 +257,36 @@ namespace Scanner.Tests
         }
 
         [Fact]
+        public void LcdVersionAndTests()
+        {
+            using (RemoteConsole c = RemoteConsole.Call(84, session))
+            {
+                Assert.Equal("1.0", c.ReadString());
+                Assert.Equal(1, c.ReadInt());
+            }
+            using (RemoteConsole c = new RemoteConsole(87).Int(1))
+            {
+                Assert.Equal(0, c.ReadInt());
+                Assert.Equal(1, c.ReadShort());
+            }
+        }
+
+        [Fact]
+        public void InductorTestReadsTheAdc()
+        {
+            using (RemoteConsole c = RemoteConsole.Call(109, session).Byte(0))
+            {
+                int[] values = new int[48];
+                for (int i = 0; i < values.Length; i++)
+                {
+                    values[i] = c.ReadInt();
+                }
+                Assert.Equal(1, c.ReadInt());
+                Assert.Equal(512, values[24]);
+            }
+        }
+
+        [Fact]
         public void RenewIp()
         {
             using (RemoteConsole c = new RemoteConsole(80))

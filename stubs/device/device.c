@@ -1,7 +1,7 @@
 /*
  * Device stand-in for the scanner's hardware: the panels behind HardwareAbstractionLayer.dll, the
- * I2C bus to the front LCD and the ADC and the system calls of coredll.dll / CoreDll.dll, and
- * CommonOperations.dll. It is not the device: it answers the calls the program makes from a small
+ * I2C bus to the front LCD and the ADC, the GPIO driver and the system calls of coredll.dll /
+ * CoreDll.dll, and CommonOperations.dll. It is not the device: it answers the calls the program makes from a small
  * text file the user writes, and writes what the device would show (LEDs, LCDs, ids) to an event
  * log. One library serves the three names (libHardwareAbstractionLayer.so, libcoredll.so,
  * libCoreDll.so and libCommonOperations.so are the same file), so they share one state.
@@ -19,7 +19,7 @@
  *   adc 512                                  the ADC value
  * SCANSIM_OUT names the event log (standard error when unset): one line an event, e.g.
  * "LED PP1:3 on", "WO PP1", "STATUS LED1 on", "ID CC1 0x80000c", "PANEL-LCD CC1 show-panel-info",
- * "LCD3 PP:1--- CC:1---", "CLOCK 2026-12-13 10:00:00", "RESTART".
+ * "LCD3 PP:1--- CC:1---", "GPIO 5 1", "CLOCK 2026-12-13 10:00:00", "RESTART".
  * A panel keeps the id setPanelID writes, as its memory would, in "<SCANSIM_IN>.ids" across runs,
  * until the panel file drops the panel; an id= in the panel file sets the id each time it is read.
  */
@@ -525,29 +525,48 @@ int32_t wordSize(void) { return 0; }
 /* ---- coredll.dll: the I2C bus (LCD at 0x0E, ADC at 0x36), memory division, clock ---- */
 
 #define I2C_HANDLE ((void *)(intptr_t)0x12C)
-static uint32_t slave;
+#define GPIO_HANDLE ((void *)(intptr_t)0x610)
+static uint32_t slave, gpio_mode[256], gpio_bit[256];
 static int reply = -1, adc_request;
 static char lcd_line[2][21];
 
 void *CreateFile(const char *name, uint32_t access, uint32_t share, uint32_t sa, uint32_t disposition, uint32_t flags, uint32_t tmpl)
 {
-    return strncmp(name, "I2C", 3) == 0 ? I2C_HANDLE : (void *)(intptr_t)-1;
+    return strncmp(name, "I2C", 3) == 0 ? I2C_HANDLE : strncmp(name, "GIO", 3) == 0 ? GPIO_HANDLE : (void *)(intptr_t)-1;
 }
 
-int32_t CloseHandle(void *h) { return h == I2C_HANDLE; }
+int32_t CloseHandle(void *h) { return h == I2C_HANDLE || h == GPIO_HANDLE; }
 
+/* I2C: 0x220800 sets the slave address. GPIO pins (id first in the input): 0x220C10 sets the mode,
+   0x220C14 reads it, 0x220C00 / 0x220C04 set and clear the bit, 0x220C0C reads it. */
 BOOL DeviceIoControl(void *h, uint32_t code, void *in, uint32_t inSize, void *out, uint32_t outSize, int32_t *returned, void *ov)
 {
-    if (h != I2C_HANDLE) return 0;
-    if (code == 0x220800 && in && inSize >= 1) slave = inSize >= 4 ? *(uint32_t *)in : *(uint8_t *)in;
     if (returned) *returned = 0;
+    if (h == I2C_HANDLE) {
+        if (code == 0x220800 && in && inSize >= 1) slave = inSize >= 4 ? *(uint32_t *)in : *(uint8_t *)in;
+        return 1;
+    }
+    if (h != GPIO_HANDLE || !in || inSize < 4) return 0;
+    uint32_t id = *(uint32_t *)in & 0xFF;
+    switch (code) {
+    case 0x220C10: if (inSize < 8) return 0; gpio_mode[id] = ((uint32_t *)in)[1]; break;
+    case 0x220C00: gpio_bit[id] = 1; event("GPIO %u 1", id); break;
+    case 0x220C04: gpio_bit[id] = 0; event("GPIO %u 0", id); break;
+    case 0x220C14: case 0x220C0C:
+        if (!out || outSize < 4) return 0;
+        *(uint32_t *)out = code == 0x220C14 ? gpio_mode[id] : gpio_bit[id];
+        if (returned) *returned = 4;
+        break;
+    default: return 0;
+    }
     return 1;
 }
 
 uint32_t SetFilePointer(void *h, int32_t distance, void *high, uint32_t method) { return 0; }
 
-/* LCD frames [op][20 characters][checksum]: 0x11 writes line 3, 0x12 line 4. The version and
-   test requests are answered by the next read. */
+/* LCD frames [op][20 characters, space-padded][sum of the 21 bytes before]: 0x11 writes line 3,
+   0x12 line 4; the LCD drops a frame whose length or checksum is wrong. The version and test
+   requests are answered by the next read. */
 BOOL WriteFile(void *h, const uint8_t *buf, int32_t n, int32_t *written, void *ov)
 {
     if (h != I2C_HANDLE || n < 1) return 0;
@@ -555,6 +574,14 @@ BOOL WriteFile(void *h, const uint8_t *buf, int32_t n, int32_t *written, void *o
     if (slave == 0x36) {
         adc_request = buf[0] == 0x01 || (n > 1 && buf[1] == 0x01);
     } else if ((buf[0] == 0x11 || buf[0] == 0x12) && n >= 21) {
+        uint8_t sum = 0;
+        for (int i = 0; i < 21; i++) sum += buf[i];
+        if (n != 22 || sum != buf[21]) {
+            event("LCD%d frame rejected: bad length or checksum", buf[0] - 0x11 + 3);
+            pthread_mutex_unlock(&lock);
+            *written = n;
+            return 1;
+        }
         char text[21];
         int len = 20;
         memcpy(text, buf + 1, 20);
