@@ -57,7 +57,7 @@ namespace Scanner.Tests
 
         static void Key(ScannerHost host, string key)
         {
-            File.WriteAllText(host.PanelFile, StartModeTests.Panels + "key " + key + "\n");
+            host.Panels(StartModeTests.Panels + "key " + key + "\n");
         }
 
         [Fact]

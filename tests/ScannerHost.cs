@@ -80,6 +80,16 @@ namespace Scanner.Tests
 
         public int ExitCode { get { return process.ExitCode; } }
 
+        /// <summary>
+        /// Rewrites the panel file while the program runs, whole: a new file renamed over the old,
+        /// so the device never reads it half written.
+        /// </summary>
+        public void Panels(string panels)
+        {
+            File.WriteAllText(PanelFile + ".new", panels);
+            File.Replace(PanelFile + ".new", PanelFile, null);
+        }
+
         /// <summary>A line for the keyboard console.</summary>
         public void Type(string line)
         {
@@ -116,7 +126,7 @@ namespace Scanner.Tests
             DateTime end = DateTime.Now.AddSeconds(seconds);
             while (!condition())
             {
-                Assert.True(DateTime.Now < end, "Timed out waiting for " + what + "\nlog:\n" + Log + "\ndevice:\n" + DeviceLog);
+                Assert.True(DateTime.Now < end, "Timed out waiting for " + what + "\nlog:\n" + Log + "\ndevice:\n" + DeviceLog + "\nscreen:\n" + Output);
                 Thread.Sleep(200);
             }
         }

@@ -38,7 +38,7 @@ namespace Scanner.Tests
                 Process.Start("pkill", "-f \"server.py 8080 " + host.State + "/server\"").WaitForExit();
 
                 // A cord plugged in while the server is down is reported, and the report kept.
-                File.AppendAllText(host.PanelFile, "cord PP1:8 CC1:8\n");
+                host.Panels(StartModeTests.Panels + "cord PP1:8 CC1:8\n");
                 host.WaitFor(() => host.Log.Contains("Scanner has no communication with the server"), "the link to go down");
                 host.WaitFor(() => Db("SELECT count(*) FROM scanner_report_archive WHERE type LIKE 'Scanner.WebService.PatchcordReport%'") != "0\n", "the report to be archived");
 
@@ -81,7 +81,7 @@ namespace Scanner.Tests
             {
                 CommandHostSteps.Run(host, "at", "ScannerPortAttachCommand", CommandHost.Port("PP", 1) + "<m_isAttached>true</m_isAttached><m_connectType>CrossConnect</m_connectType><m_numOfPortsInPanel>24</m_numOfPortsInPanel>");
                 // The panel is unplugged from PP1 and plugged into PP2, keeping its id.
-                File.WriteAllText(host.PanelFile, "panel PP2 hw=0x41 sw=0x12 id=12\n");
+                host.Panels("panel PP2 hw=0x41 sw=0x12 id=12\n");
                 host.WaitFor(() => host.Server("reports.log").Contains("<m_type>PP</m_type><m_number>2</m_number>"), "the panel on PP2 to be found");
                 Assert.Equal("Succeeded", CommandHostSteps.Run(host, "mv", "MovePanelCommand", "<m_scannerPortType>PP</m_scannerPortType><m_oldPort>1</m_oldPort><m_newPort>2</m_newPort>"));
                 Assert.Contains("ID PP2 0x04000c", host.DeviceLog);

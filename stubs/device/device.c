@@ -6,7 +6,8 @@
  * log. One library serves the three names (libHardwareAbstractionLayer.so, libcoredll.so,
  * libCoreDll.so and libCommonOperations.so are the same file), so they share one state.
  *
- * SCANSIM_IN names the input file; it is read again whenever it changes. Numbers are 1-based,
+ * SCANSIM_IN names the input file; it is read again whenever it changes, so write it whole (write
+ * another file and rename it over this one): a file read half written drops panels. Numbers are 1-based,
  * as in the program's log; "#" starts a comment:
  *   scanner sw=0x21 hw=0x31                  getScannerInfo
  *   panel PP1 hw=0x41 sw=0x12 [ports=0x06] [id=0x800001]
