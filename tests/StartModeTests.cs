@@ -68,6 +68,38 @@ namespace Scanner.Tests
         }
 
         [Fact]
+        public void ResumeLastStateUpgradesTheDatabaseOfAnOlderVersion()
+        {
+            // The database of version 2.2.10 lacks the columns that 2.3 added to scanner_port.
+            string old = "/Mounted Volume/Scanner_2_2_10";
+            Directory.CreateDirectory(old);
+            File.Delete(Path.Combine(old, "ScannerDB.sdf"));
+            string[] script = File.ReadAllText(Path.Combine(TestHost.RepoDir, "002_Scanner", "install", "CreateDB.sql")).Split(';');
+            script[0] = script[0].Replace(", hw_type tinyint NOT NULL DEFAULT 0, box_type tinyint NOT NULL DEFAULT 0, panel_num_of_ports tinyint NOT NULL DEFAULT 24, is_LCD_supported bit NOT NULL DEFAULT 0", ", box_type tinyint NOT NULL DEFAULT 0");
+            foreach (string sql in script)
+            {
+                if (sql.Trim().Length > 0)
+                {
+                    Sqlite.Query(Path.Combine(old, "ScannerDB.sdf"), sql);
+                }
+            }
+            Sqlite.Query(Path.Combine(old, "ScannerDB.sdf"), "INSERT INTO scanner_port (type, scanner_port_num, panel_id, hardware, firmware) VALUES (0, 0, 12, 33, 18)");
+
+            using (ScannerHost host = new ScannerHost("ResumeLastState", "panel PP1 hw=0x21 sw=0x12 id=12\n", h =>
+            {
+                string key = Path.Combine(h.State, "registry", "LocalMachine", "software", "zenmezo");
+                Directory.CreateDirectory(key);
+                File.WriteAllText(Path.Combine(key, "values.xml"), "<values>\n<value name=\"PrevInstallPath\"\ntype=\"string\">\\Mounted Volume\\Scanner_2_2_10</value>\n</values>\n");
+            }))
+            {
+                host.WaitFor(() => host.Log.Contains("Converting DB to version 2.3.x"), "the upgrade");
+                host.WaitFor(() => !File.ReadAllText(Path.Combine(host.State, "registry", "LocalMachine", "software", "zenmezo", "values.xml")).Contains("PrevInstallPath"), "the old path to be forgotten");
+                // The fiber panel's hardware type is set by the upgrade, and the new columns take their defaults.
+                Assert.Equal("0|12|1|24\n", Db("SELECT type, panel_id, hw_type, panel_num_of_ports FROM scanner_port"));
+            }
+        }
+
+        [Fact]
         public void ResumeFromServerRebuildsTheDatabaseFromTheServer()
         {
             string reset = File.ReadAllText(Path.Combine(TestHost.RepoDir, "tests", "reset.xml"));
