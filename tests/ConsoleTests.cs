@@ -317,6 +317,21 @@ namespace Scanner.Tests
         }
 
         [Fact]
+        public void RestartScannerIfPossible()
+        {
+            using (ScannerHost host = new ScannerHost("Factory", StartModeTests.Panels))
+            {
+                host.WaitFor(() => RemoteConsole.LogIn() > 0, "the remote console");
+                using (RemoteConsole c = new RemoteConsole(70).Byte(0).Byte(0).Byte(0))
+                {
+                    Assert.Equal(0, c.ReadInt());
+                    Assert.Equal(1, c.ReadShort());
+                }
+                host.WaitFor(() => host.DeviceLog.Contains("RESTART"), "the restart");
+            }
+        }
+
+        [Fact]
         public void KeyboardConsole()
         {
             using (ScannerHost host = new ScannerHost("Factory", StartModeTests.Panels))

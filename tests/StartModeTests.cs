@@ -1,4 +1,5 @@
 using System.IO;
+using System.Text.RegularExpressions;
 using Xunit;
 
 namespace Scanner.Tests
@@ -123,6 +124,30 @@ namespace Scanner.Tests
                 Assert.Contains("WO PP off", host.DeviceLog);
                 Assert.Contains("START-UP: Factory", host.Log);
                 Assert.DoesNotContain("ID PP1", host.DeviceLog);
+            }
+        }
+
+        [Fact]
+        public void NewInstallationStopsWithoutADataSource()
+        {
+            string conf = Path.Combine(ScannerHost.Install, "CONF.XML");
+            try
+            {
+                using (ScannerHost host = new ScannerHost("NewInstallation", Panels, h =>
+                {
+                    Directory.CreateDirectory(ScannerHost.Install);
+                    File.WriteAllText(conf, Regex.Replace(File.ReadAllText(Path.Combine(TestHost.RepoDir, "002_Scanner", "install", "CONF.XML")), ".*DATABASE_DATA_SOURCE.*\n", ""));
+                }))
+                {
+                    host.WaitFor(() => host.Log.Contains("Missing datasource in config file, key=DATABASE_DATA_SOURCE"), "the missing data source");
+                    Assert.DoesNotContain("START-UP", host.Log);
+                    // The consoles still run.
+                    host.WaitFor(() => RemoteConsole.LogIn() > 0, "the remote console");
+                }
+            }
+            finally
+            {
+                File.Delete(conf);
             }
         }
 
