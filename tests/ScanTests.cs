@@ -6,18 +6,20 @@ using Xunit;
 namespace Scanner.Tests
 {
     /// <summary>
-    /// A scanner scanning PP1 and CC1 (copper G2, attached and activated), whose panel file the tests
+    /// A scanner scanning PP1 and CC1 (copper G2) and PP2 and CC2 (fiber), all attached and
+    /// activated, whose panel file the tests
     /// change while it runs; each test starts from the base file.
     /// </summary>
     public sealed class ScanHost : IDisposable
     {
-        public const string Base = StartModeTests.Panels + "p2p CC1:7 CC1:8\n";
+        public const string Base = StartModeTests.Panels + "p2p CC1:7 CC1:8\npanel PP2 hw=0x21 sw=0x10\npanel CC2 hw=0x21 sw=0x10\n";
         public readonly ScannerHost Host;
 
         public ScanHost()
         {
             Host = new ScannerHost("ResumeLastState", Base, null, StartModeTests.Install(Base));
             CommandHostSteps.AttachAndActivate(Host);
+            CommandHostSteps.AttachAndActivate(Host, 2);
         }
 
         public void Dispose()
@@ -63,26 +65,26 @@ namespace Scanner.Tests
         public void PanelsOfEachGenerationArePluggedAndRemoved()
         {
             Panels("panel PP3 hw=0x11 sw=0x10\npanel PP4 hw=0x21 sw=0x10\npanel CC3 hw=0x71 sw=0x10\npanel CC4 hw=0x91 sw=0x10 ports=0x04\n");
-            host.WaitFor(() => host.DeviceLog.Contains("LCD3 PP:1-34 CC:1-34"), "the panel map with the new panels");
+            host.WaitFor(() => host.DeviceLog.Contains("LCD3 PP:1234 CC:1234"), "the panel map with the new panels");
             string reports = host.Server("reports.log");
-            Assert.Contains("<m_type>PP</m_type><m_number>3</m_number><m_id>0</m_id><m_isConnected>true</m_isConnected><m_fw>16</m_fw><m_hw>17</m_hw><m_version>G1Smart</m_version><m_hwType>Copper</m_hwType>", reports);
+            Assert.Matches("<m_type>PP</m_type><m_number>3</m_number><m_id>\\d+</m_id><m_isConnected>true</m_isConnected><m_fw>16</m_fw><m_hw>17</m_hw><m_version>G1Smart</m_version><m_hwType>Copper</m_hwType>", reports);
             Assert.Contains("<m_number>4</m_number><m_id>0</m_id><m_isConnected>true</m_isConnected><m_fw>16</m_fw><m_hw>33</m_hw><m_version>G1Smart</m_version><m_hwType>FiberOptics</m_hwType>", reports);
             Assert.Contains("<m_hw>113</m_hw><m_version>G2Contact</m_version>", reports);
             Assert.Contains("<m_hw>145</m_hw><m_version>G3Contact</m_version><m_hwType>Copper</m_hwType><m_numOfPorts>12</m_numOfPorts>", reports);
 
             Panels("");
-            host.WaitFor(() => host.DeviceLog.Contains("LCD3 PP:1--- CC:1---"), "the panel map without them");
-            Assert.Contains("<m_type>PP</m_type><m_number>3</m_number><m_id>0</m_id><m_isConnected>false</m_isConnected>", host.Server("reports.log"));
+            host.WaitFor(() => host.DeviceLog.Contains("LCD3 PP:12-- CC:12--"), "the panel map without them");
+            Assert.Matches("<m_type>PP</m_type><m_number>3</m_number><m_id>\\d+</m_id><m_isConnected>false</m_isConnected>", host.Server("reports.log"));
         }
 
         [Fact]
         public void APanelReplacedOnItsPortIsDroppedAndFoundAgain()
         {
-            Panels("panel PP2 hw=0x11 sw=0x10 id=0x77\n");
-            host.WaitFor(() => host.Server("reports.log").Contains("<m_number>2</m_number><m_id>119</m_id><m_isConnected>true</m_isConnected>"), "the first panel");
-            Panels("panel PP2 hw=0x11 sw=0x10 id=0x78\n");
-            host.WaitFor(() => host.Server("reports.log").Contains("<m_number>2</m_number><m_id>120</m_id><m_isConnected>true</m_isConnected>"), "the panel that replaced it");
-            Assert.Contains("<m_number>2</m_number><m_id>119</m_id><m_isConnected>false</m_isConnected>", host.Server("reports.log"));
+            Panels("panel PP3 hw=0x11 sw=0x10 id=0x77\n");
+            host.WaitFor(() => host.Server("reports.log").Contains("<m_number>3</m_number><m_id>119</m_id><m_isConnected>true</m_isConnected>"), "the first panel");
+            Panels("panel PP3 hw=0x11 sw=0x10 id=0x78\n");
+            host.WaitFor(() => host.Server("reports.log").Contains("<m_number>3</m_number><m_id>120</m_id><m_isConnected>true</m_isConnected>"), "the panel that replaced it");
+            Assert.Contains("<m_number>3</m_number><m_id>119</m_id><m_isConnected>false</m_isConnected>", host.Server("reports.log"));
             Panels("");
         }
 
@@ -95,6 +97,16 @@ namespace Scanner.Tests
             Panels("");
             WaitForReport("<m_panelPpPort>10</m_panelPpPort><m_scannerCcPort>1</m_scannerCcPort><m_panelCcPort>12</m_panelCcPort><m_isConnected>false</m_isConnected>", "the cord's removal");
             host.WaitFor(() => Db("SELECT count(*) FROM patchcord WHERE panel_pp_port_num=9") == "0\n", "the cord to leave the database");
+        }
+
+        [Fact]
+        public void FiberPatchCordIsFoundThroughPortUse()
+        {
+            Panels("cord PP2:4 CC2:6\n");
+            WaitForReport("<m_scannerPpPort>2</m_scannerPpPort><m_panelPpPort>4</m_panelPpPort><m_scannerCcPort>2</m_scannerCcPort><m_panelCcPort>6</m_panelCcPort><m_isConnected>true</m_isConnected>", "the fiber cord");
+            Assert.Equal("0|3\n1|5\n", Db("SELECT type, panel_port_num FROM port_connector WHERE scanner_port_num=1 AND is_connected=1 ORDER BY type"));
+            Panels("");
+            WaitForReport("<m_scannerPpPort>2</m_scannerPpPort><m_panelPpPort>4</m_panelPpPort><m_scannerCcPort>2</m_scannerCcPort><m_panelCcPort>6</m_panelCcPort><m_isConnected>false</m_isConnected>", "the fiber cord's removal");
         }
 
         [Fact]

@@ -101,12 +101,12 @@ namespace Scanner.Tests
             return ack.Match(host.Server("acks.log")).Groups[1].Value;
         }
 
-        public static void AttachAndActivate(ScannerHost host)
+        public static void AttachAndActivate(ScannerHost host, int number = 1)
         {
             foreach (string side in new[] { "PP", "CC" })
             {
-                Assert.Equal("Succeeded", Run(host, "at" + side, "ScannerPortAttachCommand", CommandHost.Port(side, 1) + "<m_isAttached>true</m_isAttached><m_connectType>CrossConnect</m_connectType><m_numOfPortsInPanel>24</m_numOfPortsInPanel>"));
-                Assert.Equal("Succeeded", Run(host, "ac" + side, "ScannerPortActivateCommand", CommandHost.Port(side, 1) + "<m_isActive>true</m_isActive>" + CommandHost.PortsTable(24)));
+                Assert.Equal("Succeeded", Run(host, "at" + side + number, "ScannerPortAttachCommand", CommandHost.Port(side, number) + "<m_isAttached>true</m_isAttached><m_connectType>CrossConnect</m_connectType><m_numOfPortsInPanel>24</m_numOfPortsInPanel>"));
+                Assert.Equal("Succeeded", Run(host, "ac" + side + number, "ScannerPortActivateCommand", CommandHost.Port(side, number) + "<m_isActive>true</m_isActive>" + CommandHost.PortsTable(24)));
             }
         }
     }
