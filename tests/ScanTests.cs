@@ -110,6 +110,18 @@ namespace Scanner.Tests
         }
 
         [Fact]
+        public void ACordOnAnotherPortLeavesTheWorkOrderOpen()
+        {
+            Assert.Equal("Succeeded", CommandHostSteps.Run(host, "wo3", "PatchCordWorkOrderCommand", CommandHost.Cord(1, 18, 1, 19) + "<m_isConnect>true</m_isConnect><m_id>73</m_id><m_isFullDisconnect>false</m_isFullDisconnect>"));
+            Panels("cord PP1:18 CC1:20\n");
+            WaitForReport("<m_panelPpPort>18</m_panelPpPort><m_scannerCcPort>1</m_scannerCcPort><m_panelCcPort>20</m_panelCcPort><m_isConnected>true</m_isConnected><m_workOrderId>-1</m_workOrderId>", "the cord on the other port");
+            Assert.Equal("73\n", Db("SELECT workorderid FROM patchcord_workorder"));
+            Panels("cord PP1:18 CC1:19\n");
+            WaitForReport("<m_panelPpPort>18</m_panelPpPort><m_scannerCcPort>1</m_scannerCcPort><m_panelCcPort>19</m_panelCcPort><m_isConnected>true</m_isConnected><m_workOrderId>73</m_workOrderId>", "the work order's completion");
+            Panels("");
+        }
+
+        [Fact]
         public void OutletStatusFollowsTheOutlet()
         {
             foreach (string status in new[] { "outlet Outlet", "dev DeviceOrSwitch", "open Open" })
