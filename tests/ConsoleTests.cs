@@ -58,6 +58,23 @@ namespace Scanner.Tests
                 Assert.Equal("2.3.15", c.ReadString());
                 Assert.Equal(1, c.ReadInt());
             }
+            // The device's image and boot loader versions, and a new boot loader version written.
+            foreach (int method in new[] { 96, 101 })
+            {
+                using (RemoteConsole c = RemoteConsole.Call(method, session))
+                {
+                    Assert.StartsWith("1.0", c.ReadString());
+                    Assert.Equal(1, c.ReadInt());
+                }
+            }
+            using (RemoteConsole c = RemoteConsole.Call(102, session).String("1.7"))
+            {
+                Assert.Equal(1, c.ReadInt());
+            }
+            using (RemoteConsole c = RemoteConsole.Call(101, session))
+            {
+                Assert.Equal("1.7", c.ReadString());
+            }
             using (RemoteConsole c = RemoteConsole.Call(56, session))
             {
                 Assert.Equal("2.1", c.ReadString());
