@@ -349,6 +349,28 @@ namespace Scanner.Tests
         }
 
         [Fact]
+        public void RestoreToDefaultBringsBackTheShippedSettings()
+        {
+            using (ScannerHost host = new ScannerHost("Factory", StartModeTests.Panels))
+            {
+                int session = 0;
+                host.WaitFor(() => (session = RemoteConsole.LogIn()) > 0, "the remote console");
+                using (RemoteConsole c = RemoteConsole.Call(10, session).String("DISCONNECTION_WO_LED_DELAY").String("9"))
+                {
+                    Assert.Equal(1, c.ReadInt());
+                }
+                Assert.Contains("key=\"DISCONNECTION_WO_LED_DELAY\" value=\"9\"", host.Config);
+                using (RemoteConsole c = new RemoteConsole(85))
+                {
+                    Assert.Equal(0, c.ReadInt());
+                }
+                host.WaitFor(() => host.DeviceLog.Contains("RESTART"), "the restart");
+                Assert.DoesNotContain("value=\"9\"", host.Config);
+                Assert.Contains("value=\"127.0.0.1:8080\"", host.Config);
+            }
+        }
+
+        [Fact]
         public void KeyboardConsole()
         {
             using (ScannerHost host = new ScannerHost("Factory", StartModeTests.Panels))
