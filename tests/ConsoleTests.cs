@@ -257,6 +257,12 @@ namespace Scanner.Tests
                 Assert.Equal(1, c.ReadInt());
             }
             host.WaitFor(() => host.DeviceLog.Contains("FIRMWARE scanner 300 bytes"), "the firmware at the device");
+            // The front LCD's firmware goes over I2C page by page.
+            using (RemoteConsole c = RemoteConsole.Call(83, session).String(file))
+            {
+                Assert.Equal(1, c.ReadInt());
+            }
+            host.WaitFor(() => host.DeviceLog.Contains("LCD-FIRMWARE page 4"), "the LCD firmware's last page");
         }
 
         [Fact]

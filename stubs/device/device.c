@@ -599,8 +599,9 @@ BOOL WriteFile(void *h, const uint8_t *buf, int32_t n, int32_t *written, void *o
         reply = buf[0];                                /* acknowledged, defaults in use */
     } else if (buf[0] >= 0x1A && buf[0] < 0x1C + 8) {
         reply = 0x99;                                  /* button test passed */
-    } else if (buf[0] == 0x16) {
-        reply = 0x72;                                  /* LCD firmware page taken */
+    } else if (buf[0] == 0x16 && n > 3) {             /* LCD firmware loader: alive, page, back to main */
+        reply = buf[2] == 0x22 ? 0x72 : buf[2] == 0x26 ? buf[3] : 0xFF;
+        if (buf[2] == 0x26) event("LCD-FIRMWARE page %d", buf[3]);
     }
     pthread_mutex_unlock(&lock);
     *written = n;
