@@ -451,7 +451,7 @@ namespace Scanner
 
         /// <summary>
         /// Bit layout: bits 0 to 17 hold the low 18 bits of the scanner id, bits 18 to 22 hold the
-        /// panel number masked to 5 bits, and bit 23 is 0 for OO and 1 otherwise. For example,
+        /// panel number masked to 5 bits, and bit 23 is 0 for PP and 1 otherwise. For example,
         /// scanner id 1000 with panel number 3 on a CC panel gives 1000 | (3 &lt;&lt; 18) |
         /// 0x800000 = 9175040.
         /// </summary>
@@ -1141,7 +1141,7 @@ namespace Scanner
 
         /// <summary>
         /// On an inter-connect scanner only outlet or port-use ports exist. On a cross-connect
-        /// scanner the panel's own connect type decides, and within the patch-cord layouts OO
+        /// scanner the panel's own connect type decides, and within the patch-cord layouts PP
         /// panels get outlet ports while other types get switch ports. Any feature mix not covered
         /// throws.
         /// </summary>
