@@ -340,6 +340,36 @@ namespace Scanner.Tests
         }
 
         [Fact]
+        public void AUserAboveTheRoleLimitGetsNoAnswer()
+        {
+            string conf = Path.Combine(ScannerHost.Install, "CONF.XML");
+            try
+            {
+                using (ScannerHost host = new ScannerHost("Factory", StartModeTests.Panels, h =>
+                {
+                    string users = Path.Combine(h.State, "users.xml");
+                    File.WriteAllText(users, "<UserTable><User name=\"guest\" password=\"guest\" roll=\"7\" /></UserTable>");
+                    Directory.CreateDirectory(ScannerHost.Install);
+                    File.WriteAllText(conf, File.ReadAllText(Path.Combine(TestHost.RepoDir, "002_Scanner", "install", "CONF.XML")).Replace("$(INSTALLDIR)\\USERS.xml", users));
+                }))
+                {
+                    int session = 0;
+                    host.WaitFor(() => (session = RemoteConsole.LogIn("guest", "guest")) > 0, "the remote console");
+                    using (RemoteConsole c = new RemoteConsole(97).Int(session))
+                    {
+                        Assert.Equal(0, c.ReadInt());
+                        // The session is valid, but the method's role limit is 6: nothing more comes.
+                        Assert.Throws<EndOfStreamException>(() => c.ReadString());
+                    }
+                }
+            }
+            finally
+            {
+                File.Delete(conf);
+            }
+        }
+
+        [Fact]
         public void RestartScannerIfPossible()
         {
             using (ScannerHost host = new ScannerHost("Factory", StartModeTests.Panels))
