@@ -4,10 +4,13 @@ using Xunit;
 
 namespace Scanner.Tests
 {
-    /// <summary>A scanner in Factory mode on PP1 and CC1 with a cord, for the remote console.</summary>
+    /// <summary>
+    /// A scanner in Factory mode on PP1 and CC1 with a cord, for the remote console, over the
+    /// database a new installation left.
+    /// </summary>
     public sealed class FactoryHost : IDisposable
     {
-        public readonly ScannerHost Host = new ScannerHost("Factory", StartModeTests.Panels + "adc 512\n");
+        public readonly ScannerHost Host = new ScannerHost("Factory", StartModeTests.Panels + "adc 512\n", null, StartModeTests.Install());
 
         public void Dispose()
         {
