@@ -30,7 +30,6 @@ namespace Scanner.Console
         private int m_maxSizeKb = 1000;
 
         private TextWriter m_output;
-        private TextReader m_input;
         private FileStream m_file;
         private bool m_disposed;
         /// <summary>
@@ -260,7 +259,6 @@ namespace Scanner.Console
             // FileShare.Read lets other readers open the log while it is being written.
             m_file = new FileStream(fileName, FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.Read);
             m_output = new StreamWriter(m_file);
-            m_input = new StreamReader(m_file);
             // New entries are appended after any existing content.
             m_writefilePosition = m_file.Length;
         }
