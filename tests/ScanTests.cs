@@ -64,17 +64,22 @@ namespace Scanner.Tests
         [Fact]
         public void PanelsOfEachGenerationArePluggedAndRemoved()
         {
+            const string added = "<m_isConnected>true</m_isConnected><m_fw>16</m_fw><m_hw>(17|33|113|145)</m_hw>";
+            int before = Count(added);
             Panels("panel PP3 hw=0x11 sw=0x10\npanel PP4 hw=0x21 sw=0x10\npanel CC3 hw=0x71 sw=0x10\npanel CC4 hw=0x91 sw=0x10 ports=0x04\n");
             host.WaitFor(() => host.DeviceLog.Contains("LCD3 PP:1234 CC:1234"), "the panel map with the new panels");
+            host.WaitFor(() => Count(added) >= before + 4, "the reports of the new panels");
             string reports = host.Server("reports.log");
             Assert.Matches("<m_type>PP</m_type><m_number>3</m_number><m_id>\\d+</m_id><m_isConnected>true</m_isConnected><m_fw>16</m_fw><m_hw>17</m_hw><m_version>G1Smart</m_version><m_hwType>Copper</m_hwType>", reports);
             Assert.Contains("<m_number>4</m_number><m_id>0</m_id><m_isConnected>true</m_isConnected><m_fw>16</m_fw><m_hw>33</m_hw><m_version>G1Smart</m_version><m_hwType>FiberOptics</m_hwType>", reports);
             Assert.Contains("<m_hw>113</m_hw><m_version>G2Contact</m_version>", reports);
             Assert.Contains("<m_hw>145</m_hw><m_version>G3Contact</m_version><m_hwType>Copper</m_hwType><m_numOfPorts>12</m_numOfPorts>", reports);
 
+            const string removed = "<m_type>PP</m_type><m_number>3</m_number><m_id>\\d+</m_id><m_isConnected>false</m_isConnected>";
+            before = Count(removed);
             Panels("");
             host.WaitFor(() => host.DeviceLog.Contains("LCD3 PP:12-- CC:12--"), "the panel map without them");
-            Assert.Matches("<m_type>PP</m_type><m_number>3</m_number><m_id>\\d+</m_id><m_isConnected>false</m_isConnected>", host.Server("reports.log"));
+            host.WaitFor(() => Count(removed) > before, "the report of PP3's removal");
         }
 
         [Fact]

@@ -37,7 +37,7 @@ namespace Scanner.Tests
                 Assert.Equal("0|2|0|4|1|0\n", Db("SELECT * FROM patchcord"));
                 Assert.Equal("3\n", Db("SELECT outlet_status FROM outlet WHERE type=0 AND panel_port_num=2"));
                 Assert.Equal("0|2\n1|4\n", Db("SELECT type, panel_port_num FROM port_connector WHERE is_connected=1 ORDER BY type"));
-                Assert.Contains("MultiScannerReport ScannerPortReport", host.Server("reports.log"));
+                host.WaitFor(() => host.Server("reports.log").Contains("MultiScannerReport ScannerPortReport"), "the panel reports");
             }
         }
 
