@@ -91,6 +91,7 @@ namespace Scanner.Tests
             host.WaitFor(() => host.Server("reports.log").Contains("<m_number>3</m_number><m_id>120</m_id><m_isConnected>true</m_isConnected>"), "the panel that replaced it");
             Assert.Contains("<m_number>3</m_number><m_id>119</m_id><m_isConnected>false</m_isConnected>", host.Server("reports.log"));
             Panels("");
+            host.WaitFor(() => host.Server("reports.log").Contains("<m_number>3</m_number><m_id>120</m_id><m_isConnected>false</m_isConnected>"), "the panel's removal");
         }
 
         [Fact]
