@@ -140,6 +140,28 @@ namespace Scanner.Tests
         }
 
         [Fact]
+        public void APoeOutletIsRetestedAndNeverOpen()
+        {
+            const string outlet = "<m_scannerPortType>PP</m_scannerPortType><m_scannerPortNum>1</m_scannerPortNum><m_panelPortNum>9</m_panelPortNum><m_state>";
+            Assert.Equal("Succeeded", CommandHostSteps.Run(host, "poe9", "PortPoeModeCommand", CommandHost.PanelPort("PP", 1, 9) + "<m_mode>TypeA</m_mode>"));
+            Panels("outlet PP1:9 dev\n");
+            WaitForReport(outlet + "DeviceAndSwitch</m_state>", "the device confirmed by the retests up");
+            Panels("");
+            WaitForReport(outlet + "DeviceOrSwitch</m_state>", "the drop confirmed by the retests down");
+            Assert.Equal("2\n", Db("SELECT outlet_status FROM outlet WHERE type=0 AND scanner_port_num=0 AND panel_port_num=8"));
+            Assert.Equal("Succeeded", CommandHostSteps.Run(host, "poe9off", "PortPoeModeCommand", CommandHost.PanelPort("PP", 1, 9) + "<m_mode>Default</m_mode>"));
+        }
+
+        [Fact]
+        public void AFlappingOutletIsReportedUnstable()
+        {
+            const string unstable = "<m_scannerPortType>PP</m_scannerPortType><m_scannerPortNum>1</m_scannerPortNum><m_panelPortNum>7</m_panelPortNum><m_state>Unstable</m_state>";
+            int before = Count(unstable);
+            Panels("outlet PP1:7 flap\n");
+            host.WaitFor(() => Count(unstable) > before, "the outlet reported unstable");
+        }
+
+        [Fact]
         public void PortUseIsReportedWhenTakenAndFreed()
         {
             Panels("use CC1:20\n");
@@ -147,6 +169,16 @@ namespace Scanner.Tests
             Panels("");
             WaitForReport("<m_scannerPortType>CC</m_scannerPortType><m_scannerPortNum>1</m_scannerPortNum><m_panelPortNum>20</m_panelPortNum><m_isConnected>false</m_isConnected>", "the port freed");
             Assert.Equal("0\n", Db("SELECT is_connected FROM port_connector WHERE type=1 AND scanner_port_num=0 AND panel_port_num=19"));
+        }
+
+        [Fact]
+        public void AFlappingPortIsDisabled()
+        {
+            const string disabled = "<m_scannerPortNum>1</m_scannerPortNum><m_panelPortNum>21</m_panelPortNum><m_isConnected>\\w+</m_isConnected><m_isEnabled>false</m_isEnabled>";
+            int before = Count(disabled);
+            Panels("use CC1:21 flap\n");
+            host.WaitFor(() => Count(disabled) > before, "the flapping port's disabling");
+            Assert.Equal("0\n", Db("SELECT is_enabled FROM port_connector WHERE type=1 AND scanner_port_num=0 AND panel_port_num=20"));
         }
 
         [Fact]

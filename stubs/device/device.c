@@ -13,8 +13,8 @@
  *   panel PP1 hw=0x41 sw=0x12 [ports=0x06] [id=0x800001]
  *                                            a panel on scanner port PP1 (PP1..PP4, CC1..CC4)
  *   cord PP1:3 CC1:5                         a patch cord; both ends are ports in use
- *   use PP2:4                                a port in use without a cord
- *   outlet PP1:3 open|outlet|dev|devsw      what the outlet test reads (default open)
+ *   use PP2:4 [flap]                         a port in use without a cord; flap: in use every other read
+ *   outlet PP1:3 open|outlet|dev|devsw|flap what the outlet test reads (default open); flap: outlet and open by turns
  *   p2p CC1:5 CC1:6                          two switch ports linked (both directions)
  *   key 0x2A                                 LCD menu items, read once each, then 0xFF
  *   adc 512                                  the ADC value
@@ -172,9 +172,9 @@ static void parse(FILE *f)
                 c[0] = t; c[1] = n; c[2] = port; c[3] = port2;
             }
         } else if (!strcmp(word, "use") && sscanf(line, "%*s %63s", a) == 1 && parse_place(a, &t, &n, &port) && port >= 0) {
-            panel[t][n].use[port] = 1;
+            panel[t][n].use[port] = strstr(line, "flap") ? 2 : 1;
         } else if (!strcmp(word, "outlet") && sscanf(line, "%*s %63s %63s", a, b) == 2 && parse_place(a, &t, &n, &port) && port >= 0) {
-            panel[t][n].outlet[port] = !strcmp(b, "outlet") ? 0x55 : !strcmp(b, "dev") ? 0x33 : !strcmp(b, "devsw") ? 0x44 : R_OPEN;
+            panel[t][n].outlet[port] = !strcmp(b, "outlet") ? 0x55 : !strcmp(b, "dev") ? 0x33 : !strcmp(b, "devsw") ? 0x44 : !strcmp(b, "flap") ? 0xF0 : R_OPEN;
         } else if (!strcmp(word, "key") && sscanf(line, "%*s %i", &v) == 1 && nkeys < 256) {
             keys[nkeys++] = (uint8_t)v;
         } else if (!strcmp(word, "adc")) {
@@ -222,8 +222,22 @@ static int has_p2p(int type, int n, int p1, int p2)
     return 0;
 }
 
-static int in_use(int type, int n, int port) { return present(type, n) && port >= 0 && port < PORTS && panel[type][n].use[port]; }
-static int outlet_code(int type, int n, int port) { return present(type, n) && port >= 0 && port < PORTS ? panel[type][n].outlet[port] : R_OPEN; }
+/* A flapping port (2, 3) answers in use and free by turns. */
+static int in_use(int type, int n, int port)
+{
+    if (!present(type, n) || port < 0 || port >= PORTS) return 0;
+    uint8_t *use = &panel[type][n].use[port];
+    if (*use >= 2) *use ^= 1;
+    return *use & 1;
+}
+/* A flapping outlet (0xF0, 0xF1) answers outlet and open by turns. */
+static int outlet_code(int type, int n, int port)
+{
+    if (!present(type, n) || port < 0 || port >= PORTS) return R_OPEN;
+    uint8_t *code = &panel[type][n].outlet[port];
+    if ((*code & 0xF0) == 0xF0) return (*code ^= 1) & 1 ? 0x55 : R_OPEN;
+    return *code;
+}
 
 /* ---- HardwareAbstractionLayer.dll: start-up, panels and scans ---- */
 
