@@ -37,6 +37,42 @@ namespace Scanner.Tests
             settings.GetType().GetProperty("fmp24path").SetValue(settings, path, null);
         }
 
+        /// <summary>
+        /// Clicks a button that opens a file dialog and answers the dialog as a person would: types
+        /// the path into its file name box, presses its Open or Save button and answers OK to a
+        /// question that follows (the Save dialog of Form2 asks before it creates a file).
+        /// </summary>
+        static void ClickThroughDialog(Form form, string button, string dialog, string path)
+        {
+            FileDialog fileDialog = Control<FileDialog>(form, dialog);
+            Func<string, object> part = name => typeof(FileDialog).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(fileDialog);
+            bool answered = false;
+            Timer timer = new Timer { Interval = 100 };
+            timer.Tick += (sender, e) =>
+            {
+                if (!answered && ((Form)part("form")).Visible)
+                {
+                    answered = true;
+                    ((ComboBox)part("fileNameComboBox")).Text = path;
+                    // Pressed after this tick, so that the timer goes on ticking for a question.
+                    form.BeginInvoke(new Action(((Button)part("openSaveButton")).PerformClick));
+                    return;
+                }
+                // Mono's message box puts its OK or Yes button first.
+                foreach (Form question in Application.OpenForms)
+                {
+                    if (question.GetType().Name == "MessageBoxForm")
+                    {
+                        ((Button)question.Controls[0]).PerformClick();
+                        return;
+                    }
+                }
+            };
+            timer.Start();
+            Click(form, button);
+            timer.Dispose();
+        }
+
         [Fact]
         public void Form2LoadsListAddsAndRemovesEntries()
         {
@@ -55,11 +91,17 @@ namespace Scanner.Tests
                 right.SelectedIndex = 0;
                 Click(form, "Button2");
                 Assert.Equal(new object[] { "460.000\tNFM" }, right.Items.Cast());
+                string saved = Path.Combine(Path.GetTempPath(), "form2-" + Guid.NewGuid().ToString("N") + ".scanlist");
+                ClickThroughDialog(form, "Button1", "savecustom_file", saved);
+                Assert.Equal(new[] { "460.000\tNFM" }, File.ReadAllLines(saved));
 
                 left.SelectedIndex = 1;
                 Click(form, "Button4");
                 Assert.Equal(2, left.Items.Count);
                 Assert.DoesNotContain("155.250\tFM", left.Items.Cast());
+
+                ClickThroughDialog(form, "openfmp24file", "Openscanlist_custom", saved);
+                Assert.Equal(new object[] { "460.000\tNFM" }, left.Items.Cast());
             }
         }
 
@@ -101,6 +143,12 @@ namespace Scanner.Tests
             Click(form, "bremove");
             Assert.Equal(new object[] { "460.000\tNFM\tDelay=1\tOps" }, list.Items.Cast());
 
+            string saved = Path.Combine(Path.GetTempPath(), "form3-" + Guid.NewGuid().ToString("N") + ".scanlist");
+            ClickThroughDialog(form, "bsave", "SaveFile1", saved);
+            Assert.Equal(new[] { "460.000\tNFM\tDelay=1\tOps" }, File.ReadAllLines(saved));
+            ClickThroughDialog(form, "ofile", "OpenFile1", saved);
+            Assert.Equal(2, list.Items.Count);
+
             Click(form, "close3");
             Assert.NotSame(form, My("MyProject+Forms", "Form3"));
         }
@@ -119,6 +167,9 @@ namespace Scanner.Tests
                 Click(form, "Blo");
                 Assert.Equal("'*155.250", list.Items[1]);
                 Assert.Equal(-1, list.SelectedIndex);
+                string saved = Path.Combine(Path.GetTempPath(), "lockout-" + Guid.NewGuid().ToString("N") + ".scanlist");
+                ClickThroughDialog(form, "BSaveLO", "SaveFilelo", saved);
+                Assert.Equal(new[] { "146.520", "'*155.250" }, File.ReadAllLines(saved));
 
                 Click(form, "Bulo");
                 Assert.Equal("'*155.250", list.Items[1]);
