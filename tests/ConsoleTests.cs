@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using Xunit;
 
 namespace Scanner.Tests
@@ -406,6 +407,36 @@ namespace Scanner.Tests
                 host.WaitFor(() => host.DeviceLog.Contains("RESTART"), "the restart");
                 Assert.DoesNotContain("value=\"9\"", host.Config);
                 Assert.Contains("value=\"127.0.0.1:8080\"", host.Config);
+            }
+        }
+
+        [Fact]
+        public void UpdateImageCopiesTheImageAndRunsTheFlasher()
+        {
+            string image = Path.Combine(Path.GetTempPath(), "image-" + Guid.NewGuid().ToString("N") + ".nb0");
+            byte[] bytes = Enumerable.Range(0, 10000).Select(i => (byte)(i % 251 + 1)).ToArray();
+            File.WriteAllBytes(image, bytes);
+            try
+            {
+                using (ScannerHost host = new ScannerHost("Factory", StartModeTests.Panels))
+                {
+                    int session = 0;
+                    host.WaitFor(() => (session = RemoteConsole.LogIn()) > 0, "the remote console");
+                    RemoteConsole.Call(92, session).String(image).Dispose();
+                    // Staged, restart; copied, restart; the flasher runs. It restarts the device
+                    // into the clean-up and the restore to default, which this test leaves out:
+                    // that restore points the server address at the code's default.
+                    string[] steps = { "LCD3 Updating Image", "RESTART", "RESTART", "FLASH 10000 bytes" };
+                    host.WaitFor(() => steps.SequenceEqual(host.DeviceLog.Split('\n').Where(line => steps.Contains(line))), "the flasher", 120);
+                }
+                // The copy drops the first two bytes and pads the first 4096-byte block with two zeros.
+                byte[] copied = File.ReadAllBytes("/Mounted Volume/nk.nb0");
+                Assert.Equal(bytes.Skip(2).Take(4094).Concat(new byte[2]).Concat(bytes.Skip(4096)), copied);
+            }
+            finally
+            {
+                File.Delete("/Mounted Volume/nk.nb0");
+                File.Delete("/Mounted Volume/nk2.nb0");
             }
         }
 

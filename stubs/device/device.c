@@ -33,6 +33,7 @@
 #include <string.h>
 #include <sys/stat.h>
 #include <pthread.h>
+#include <time.h>
 #include <unistd.h>
 
 typedef int32_t BOOL;
@@ -410,9 +411,13 @@ BOOL PanelLcd_EraseLcd(int32_t type, uint8_t n) { return panel_lcd(type, n, "era
 BOOL PanelLcd_ShowLogo(int32_t type, uint8_t n, uint8_t brand) { return panel_lcd(type, n, "show-logo"); }
 
 /* The program ends with 3, which the host's start script takes as a reboot. */
+/* A restart keeps the registry: Mono saves a changed key 3 s after the change, so wait 4 s
+ * (again after each signal the runtime's collector sends). */
 void RestartComputer(void)
 {
+    struct timespec left = { 4, 0 };
     event("RESTART");
+    while (nanosleep(&left, &left) != 0) continue;
     exit(3);
 }
 

@@ -89,6 +89,8 @@ namespace Scanner.Util
                         bytesLeft -= bufferSize;
                         isFirst = false;
                     }
+                    writeStream.Close();
+                    readStream.Close();
                     // The marker is advanced before the restart so the next boot runs the updater
                     // rather than copying again.
                     rk.SetValue("ImageUpdate", Int32.Parse("2"));
