@@ -412,7 +412,7 @@ BOOL PanelLcd_ShowLogo(int32_t type, uint8_t n, uint8_t brand) { return panel_lc
 
 /* The program ends with 3, which the host's start script takes as a reboot. */
 /* A restart keeps the registry: Mono saves a changed key 3 s after the change, so wait 4 s
- * (again after each signal the runtime's collector sends). */
+ * (the rest of it after each signal the runtime sends its threads). */
 void RestartComputer(void)
 {
     struct timespec left = { 4, 0 };
