@@ -410,9 +410,9 @@ BOOL PanelLcd_ShowPanelInfo(int32_t type, uint8_t n) { return panel_lcd(type, n,
 BOOL PanelLcd_EraseLcd(int32_t type, uint8_t n) { return panel_lcd(type, n, "erase"); }
 BOOL PanelLcd_ShowLogo(int32_t type, uint8_t n, uint8_t brand) { return panel_lcd(type, n, "show-logo"); }
 
-/* The program ends with 3, which the host's start script takes as a reboot. */
-/* A restart keeps the registry: Mono saves a changed key 3 s after the change, so wait 4 s
- * (the rest of it after each signal the runtime sends its threads). */
+/* The program ends with 3, which the host's start script takes as a reboot. A reboot keeps the
+ * registry: Mono saves a changed key 3 s after the change, so first wait 4 s (the rest of them
+ * after each signal the runtime sends its threads). */
 void RestartComputer(void)
 {
     struct timespec left = { 4, 0 };
