@@ -64,10 +64,8 @@ def answer(method, body):
         if method == "CommandAck":
             cid, status = field(body, "commandID"), field(body, "status")
             append("acks.log", "{} {}".format(cid, status))
-            if status != "Received":
-                for f in os.listdir(path("sent")):
-                    if f == cid + ".xml":
-                        os.remove(path("sent", f))
+            if status != "Received" and os.path.exists(path("sent", cid + ".xml")):
+                os.remove(path("sent", cid + ".xml"))
         elif method == "ResendCommands":
             for f in sorted(os.listdir(path("sent"))):
                 os.replace(path("sent", f), path("queue", "0-" + f))
