@@ -2717,7 +2717,7 @@ namespace Scanner.Console
 
                 // Step 4
                 bool isconnected = false;
-                if (scanner.HardwareState.isPannelConnected((ScannerPortType)type, 0, out isconnected))
+                if (!scanner.HardwareState.isPannelConnected((ScannerPortType)type, 0, out isconnected))
                 {
                     outputParameters[0].Value = (short)0;
                     return false;
