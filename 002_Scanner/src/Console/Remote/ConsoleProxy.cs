@@ -767,6 +767,10 @@ namespace Scanner.Console.Remote
                 }
 
                 Session session = IsLoggenIn(userName);
+                if (session != null && Console.LogIn(userName, password) == null)
+                {
+                    session = null;
+                }
                 if (session == null) {
                     if ((session = Console.LogIn(userName, password)) == null)
                     {
