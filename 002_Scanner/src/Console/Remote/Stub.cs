@@ -172,7 +172,12 @@ namespace Scanner.Console.Remote
                     }
 
                     System.Console.Write(">");
-                    string line = System.Console.ReadLine().Trim().ToLower();
+                    string input = System.Console.ReadLine();
+                    if (input == null)
+                    {
+                        break;
+                    }
+                    string line = input.Trim().ToLower();
 
                     if ((line == "exit") || (line == "quit"))
                     {
