@@ -246,7 +246,7 @@ namespace Scanner.Console.Scenario
         internal override bool Execute(HardwareAbstractionInterface hardware, ref string msg)
         {
             TestResult res;
-            if (hardware.getPpPanel(out res) == false)
+            if (hardware.getScanner(out res) == false)
             {
                 msg += "Error executing Get Scanner<br/>";
                 return false;
