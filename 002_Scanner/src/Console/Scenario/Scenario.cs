@@ -68,7 +68,10 @@ namespace Scanner.Console.Scenario
 			// output to msg.
 			foreach (ScenarioCommand command in m_instance.m_commands)
 			{
-				command.Execute(hardware, ref msg);
+				if (!command.Execute(hardware, ref msg))
+				{
+					break;
+				}
 			}
 		}
 
