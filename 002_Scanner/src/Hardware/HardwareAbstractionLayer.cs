@@ -612,10 +612,10 @@ namespace Scanner.Hardware
             switch (portType)
             {
                 case ScannerPortType.PP:
-                    if (!selectPpPanel(0)) return false;
+                    if (!selectPpPanel(panel)) return false;
                     break;
                 case ScannerPortType.CC:
-                    if (!selectCcPanel(0)) return false;
+                    if (!selectCcPanel(panel)) return false;
                     break;
                 default:
                     return false;
