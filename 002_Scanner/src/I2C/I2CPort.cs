@@ -70,12 +70,15 @@ namespace Scanner.I2C
                         if (tt.ToInt32() == -1)
                         {
                             Console.Log.Instance.WriteLine("Error in I2C: open the I2C port.", Console.Log.Severity.Error);
+                            _i2c = null;
                             return false;
                         }
                         retVal = _i2c.SetBaudIndex(0u);
                         if (retVal == false)
                         {
                             Console.Log.Instance.WriteLine("Error in I2C: set baud index.", Console.Log.Severity.Error);
+                            _i2c.Close();
+                            _i2c = null;
                             return false;
                         }
 
@@ -85,6 +88,7 @@ namespace Scanner.I2C
                 catch (Exception e)
                 {
                     Console.Log.Instance.WriteLine("Error in I2C: preparing I2C:" + e.Message.ToString(), Console.Log.Severity.Error);
+                    _i2c = null;
                     return false;
                 }
                 return true;
