@@ -1166,6 +1166,7 @@ namespace Scanner.I2C
                     // Rounds up to whole pages. Example: 200 bytes gives (200 + 63) / 64 = 4
                     // pages, carrying 64, 64, 64 and 8 bytes.
                     int amountOfPages = ( _sizeLeft + PAGE_SIZE - 1 ) / PAGE_SIZE ;
+                    int sizeLeft = _sizeLeft;
                     byte[] newPage = _allLeftData;
 
                     Console.Log.Instance.WriteLine( "starting to send the LCD firmware", Console.Log.Severity.Profile );
@@ -1173,24 +1174,28 @@ namespace Scanner.I2C
                     // Page numbers travel as a single byte in the frame.
                     for( byte i = 0; i < amountOfPages; i++ )
                     {
-                        int newSize = _sizeLeft > PAGE_SIZE ? PAGE_SIZE : _sizeLeft;
+                        int newSize = sizeLeft > PAGE_SIZE ? PAGE_SIZE : sizeLeft;
                                   
                         if( SendFirmwarePage( i, newSize, newPage, PAGE_SIZE ) )
                         {
                             // After an accepted page, newPage becomes the rest of the image from
                             // offset (i + 1) × PAGE_SIZE, so the next call sends from its start.
-                            _sizeLeft -= newSize;
-                            newPage = new byte[_sizeLeft];
-                            for( int j1 = 0; j1 < _sizeLeft; j1++ )
+                            sizeLeft -= newSize;
+                            newPage = new byte[sizeLeft];
+                            for( int j1 = 0; j1 < sizeLeft; j1++ )
                             {
                                 newPage[j1] = _allLeftData[j1 + ( i + 1 ) * PAGE_SIZE];
                             }
+                        }
+                        else
+                        {
+                            break;
                         }
                     }
                     // _updateLcdFirmwareParam is cleared only when the display confirms the return
                     // to its main program. Otherwise RunCycle enters the update again on its next
                     // call.
-                    if( RestartToMain() )
+                    if( sizeLeft == 0 && RestartToMain() )
                     {
                         _updateLcdFirmwareParam = false;
                         return true;
@@ -2269,7 +2274,7 @@ namespace Scanner.I2C
                         outputOpCode = I2CController.Instance.readData( 1 );
                         if( outputOpCode[0] == page )
                         {
-                            break;
+                            return true;
                         }
                     }
                     // in case of ThreadAbortException by outside code 
@@ -2281,7 +2286,7 @@ namespace Scanner.I2C
                     }
                 }
 
-                return true;
+                return false;
             }
             // in case of ThreadAbortException by outside code 
             catch (ThreadAbortException)
