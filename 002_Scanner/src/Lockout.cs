@@ -265,11 +265,12 @@ namespace Scanner
 			string selstr = "";
 			selstr = Convert.ToString(fmp24list.SelectedItem);
 
-			// Removes the first two characters whatever they are, so it also trims entries that
-			// were never locked. Strings.Mid is 1-based: "'*146.52" gives "146.52". An empty or
+			// Removes the two-character lock prefix when present; entries that were never
+			// locked stay as they are. Strings.Mid is 1-based: "'*146.52" gives "146.52". An empty or
 			// null selection gives an empty string, and the negative-index check below stops it
 			// being written.
-			selstr = Strings.Mid(Convert.ToString(fmp24list.SelectedItem), 3, Strings.Len(selstr));
+			if (selstr.StartsWith("'*"))
+				selstr = Strings.Mid(Convert.ToString(fmp24list.SelectedItem), 3, Strings.Len(selstr));
 
 			selectedindex = fmp24list.SelectedIndex;
 			if (selectedindex < 0)
