@@ -599,9 +599,9 @@ namespace Scanner
         /// </summary>
         public void SetVersions(PanelInfo info, bool report)
         {
-            HWType = CalculateHWType(info, Type.ToString(), Number);
-            BoxType = CalculateBoxType(info, Type.ToString(), Number);
-            SetVersions((int)info.softwareVersion, (int)info.hardwareVersion, HWType, BoxType, report);
+            PanelHWType hwType = CalculateHWType(info, Type.ToString(), Number);
+            BoxType boxType = CalculateBoxType(info, Type.ToString(), Number);
+            SetVersions((int)info.softwareVersion, (int)info.hardwareVersion, hwType, boxType, report);
         }
 
         /// <summary>
