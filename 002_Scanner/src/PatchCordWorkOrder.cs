@@ -109,7 +109,7 @@ namespace Scanner
                 PatchCord pc = ppPort.GetConnectedPatchCordToPort(ccPort);
                 if (pc == null)
                 {
-                    if (!isFullDisconnect || ((IConnectorPort)ppPort).PortConnector.IsConnected && ((IConnectorPort)ppPort).PortConnector.IsConnected)
+                    if (!isFullDisconnect || !((IConnectorPort)ppPort).PortConnector.IsConnected && !((IConnectorPort)ccPort).PortConnector.IsConnected)
                     {
                         // The disconnect counts as done. A designed cord is removed only if it
                         // leads to this same CC port.
@@ -213,11 +213,11 @@ namespace Scanner
             if (connector == null) return;
             if (!m_isConnect && m_isFullDisconnect && !connector.IsConnected && m_ppPort.GetConnectedPatchCordToPort(m_ccPort) == null)
             {
-                PatchCordPortUseSupportPort ppPort = (PatchCordPortUseSupportPort)m_ppPort;
-                PatchCordPortUseSupportPort ccPort = (PatchCordPortUseSupportPort)m_ccPort;
+                PatchCordSupportPort ppPort = m_ppPort;
+                PatchCordSupportPort ccPort = m_ccPort;
 
-                if ((connector.Port == ppPort && !ccPort.PortConnector.IsConnected) ||
-                    (connector.Port == ccPort && !ppPort.PortConnector.IsConnected) )
+                if ((connector.Port == ppPort && !((IConnectorPort)ccPort).PortConnector.IsConnected) ||
+                    (connector.Port == ccPort && !((IConnectorPort)ppPort).PortConnector.IsConnected) )
                 {
                     PatchCord pc = ppPort.GetDesignedPatchCord();
                     if (pc != null && pc.CcPort == ccPort)
