@@ -27,14 +27,14 @@ namespace Scanner
                 return false;
 
             Port port = (Port)obj;
-            // m_panel is dereferenced without a null check, so both ports must belong to a panel.
-            return m_type == port.m_type && m_number == port.m_number && m_panel.Equals(port.m_panel);
+            // Free ports (null panel) are equal in panel only to other free ports.
+            return m_type == port.m_type && m_number == port.m_number && object.Equals(m_panel, port.m_panel);
         }
 
         public override int GetHashCode() {
             // Example: port 3 on panel 2 with type 1 gives 3 + 512 + 512 = 1027. Panel and type
             // bits overlap, so different ports can share a hash.
-            return m_number + (panel.m_number << 8) + (((byte)m_type) << 9);
+            return m_number + ((panel == null ? 0 : panel.m_number) << 8) + (((byte)m_type) << 9);
         }
 
         public byte Number {
