@@ -202,6 +202,7 @@ namespace Scanner.Server
                                             //we need to disable all outlets to
                                             this.SaveOutlet(ScannerPortType.CC, Convert.ToByte(row["scanner_port_num"]), panelPortNum, false);
                                             //remove patchcord, shouldn't send events to controller client
+                                            this.RemovePatchcord(Convert.ToByte(patchcordRow["scanner_pp_port_num"]), Convert.ToByte(patchcordRow["panel_pp_port_num"]), scannerPortNum, panelPortNum);
                                             dataSet.Tables[PC_TABLE].Rows.Remove(patchcordRow);
                                             // The row was just removed from the collection being
                                             // enumerated, so the loop must stop here. At most one
@@ -2310,8 +2311,7 @@ namespace Scanner.Server
                     this._sql.Append(newPort);
                     this._sql.Append(" AND type=");
                     this._sql.Append(type == ScannerPortType.PP ? "0" : "1");
-                    ExecuteNonQueryTransaction(this._sql.ToString(), out rowsEffected);
-                    if (rowsEffected != 0)
+                    if (ExecuteNonQueryTransaction(this._sql.ToString(), out rowsEffected))
                     {
                         this._sql = new StringBuilder("UPDATE patchcord_port SET scanner_port_num=");
                         this._sql.Append(newPort);
@@ -2813,8 +2813,8 @@ namespace Scanner.Server
         private bool IsDowngrade(int oldVersion, int newVersion)
         {
             // last byte ignore - build version no need to upgrade
-            int oldMinor = (oldVersion >> 8) & 0xFF;
-            int newMinor = (newVersion >> 8) & 0xFF;
+            int oldMinor = oldVersion >> 8;
+            int newMinor = newVersion >> 8;
             if (newMinor < oldMinor)
             {
                 return true;
@@ -2829,8 +2829,8 @@ namespace Scanner.Server
             {
                 changeUpdatingDBState(true);
 
-                // A zero on either side skips the downgrade check. IsDowngrade compares only bits
-                // 8 to 15 of each version.
+                // A zero on either side skips the downgrade check. IsDowngrade ignores the last
+                // byte (build) of each version.
                 if (newVersion != 0 && oldVersion != 0 && IsDowngrade(oldVersion, newVersion))
                 {
                     Log.Instance.WriteLine("Downgrade from newer version may cause DB corruptions. It is recommended to perform Quick New Installation on scanner.", Log.Severity.Info);
@@ -2849,8 +2849,9 @@ namespace Scanner.Server
                     return false;
                 }
                 // Each upgrade step is gated on its own, so a jump across several versions runs
-                // every step in between, in ascending order. Each step commits on its own, so a
-                // failure stops the chain with the earlier steps already applied.
+                // every step in between, in ascending order. The 1.9.x and 2.3.x steps add the same
+                // columns, so a 1.9.x database has them and takes no 2.3.x step. Each step commits
+                // on its own, so a failure stops the chain with the earlier steps already applied.
                 if (oldVersion == GeneralParams.GenerateVersionNumber(1, 6, 163) && newVersion >= GeneralParams.GenerateVersionNumber(1, 6, 164))
                 {
                     Log.Instance.WriteLine("Converting DB from version 163 to version 164", Log.Severity.Info);
@@ -2866,7 +2867,7 @@ namespace Scanner.Server
                     Log.Instance.WriteLine("Converting DB to version 1.9.x", Log.Severity.Info);
                     if (!ConvertTo2_3Or1_9()) return false;
                 }
-                if (oldVersion < GeneralParams.GenerateVersionNumber(2, 3, 1) && newVersion >= GeneralParams.GenerateVersionNumber(2, 3, 1))
+                if (oldVersion >= GeneralParams.GenerateVersionNumber(2, 0, 0) && oldVersion < GeneralParams.GenerateVersionNumber(2, 3, 1) && newVersion >= GeneralParams.GenerateVersionNumber(2, 3, 1))
                 {
                     Log.Instance.WriteLine("Converting DB to version 2.3.x", Log.Severity.Info);
                     if (!ConvertTo2_3Or1_9()) return false;
