@@ -379,6 +379,7 @@ namespace Scanner.Server
             doesServerHaveDataForMe = false;
             List<ScannerCommand> cmds = new List<ScannerCommand>();
             ScannerCommand[] cmds1 = null;
+            bool callSucceeded = false;
             if (!IsConnected)
                 return cmds;
             try
@@ -388,6 +389,7 @@ namespace Scanner.Server
                     GeneralParams.ScannerLicenseKey,
                     StartupManager.Instance.ScannerProxy.ScannerProperties);
                 CommunicationSuccess();
+                callSucceeded = true;
             }
             catch (ThreadAbortException)
             {
@@ -413,7 +415,7 @@ namespace Scanner.Server
                     }
                 }
             }
-            else
+            else if (callSucceeded)
             {
                 lock (m_numCommFailedLock)
                 {
