@@ -218,6 +218,7 @@ namespace Scanner.Server
                 }
                 catch (Exception e)
                 {
+                    IsCycleFinished = true;
                     Log.Instance.WriteLine("Error in run (Server Module): " +
                                       e.Message, Log.Severity.Error);
                 }
