@@ -217,9 +217,9 @@ namespace Scanner
 
         public bool DisconnectFromSwitchPort(byte portNum, bool report)
         {
-            // The lookup result is dereferenced directly, so a port number that is not linked
-            // throws instead of returning false.
-            return DisconnectFromSwitchPort(m_connectedToPorts.Find(delegate(SwitchPortConnection swCon) { return swCon.OtherSwitchPort.m_port.Number == portNum; }).OtherSwitchPort, report);
+            // A port number that is not linked returns false.
+            SwitchPortConnection con = m_connectedToPorts.Find(delegate(SwitchPortConnection swCon) { return swCon.OtherSwitchPort.m_port.Number == portNum; });
+            return con != null && DisconnectFromSwitchPort(con.OtherSwitchPort, report);
         }
 
         public bool IsConnectedToSwitchPorts
