@@ -79,8 +79,8 @@ namespace Scanner.Util
 
         private static object createSyncObj = new object();
         private static object getSyncObj    = new object();
-        private static object setSyncObj    = new object();
-        private static object saveSyncObj   = new object();
+        private static object setSyncObj    = getSyncObj;
+        private static object saveSyncObj   = getSyncObj;
 
         private Configuration()
         {
@@ -252,9 +252,12 @@ namespace Scanner.Util
             get
             {
                 // The order follows dictionary enumeration, not the order of the file.
-                Pair[] array = new Pair[m_map.Count];
-                m_map.Values.CopyTo(array, 0);
-                return array;
+                lock (getSyncObj)
+                {
+                    Pair[] array = new Pair[m_map.Count];
+                    m_map.Values.CopyTo(array, 0);
+                    return array;
+                }
             }
         }
 
@@ -318,8 +321,8 @@ namespace Scanner.Util
         private bool SetBrandedValue(string key, string value, out string brandedValue)
         {
             brandedValue = null;
-            // Set and Save run while TryGetValue holds getSyncObj. They take only setSyncObj and
-            // saveSyncObj, so getSyncObj must never be taken inside those locks.
+            // Set and Save run while TryGetValue holds getSyncObj. setSyncObj and saveSyncObj are
+            // the same object as getSyncObj, so the nested locks are re-entered by this thread.
             if (key.Equals(Configuration.KEY_WEB_SERVICE_ADDRESS) && BrandConfiguration.Instance.TryGetBrandedText(value, "WEB_SERVICE_NAME", out brandedValue))
             {
                 // Storing the branded value replaces the placeholder in the file, so later reads
@@ -369,8 +372,11 @@ namespace Scanner.Util
         {
             // This replaces any pair with the same key, unlike Set, which refuses keys not already
             // present.
-            m_map[pair.key] = pair;
-            m_isDirty = true;
+            lock (setSyncObj)
+            {
+                m_map[pair.key] = pair;
+                m_isDirty = true;
+            }
         }
 
         public void RemoveKey(string key)
