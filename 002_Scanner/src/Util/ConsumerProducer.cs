@@ -4,8 +4,8 @@ using System.Threading;
 namespace Scanner.Util
 {
     /// <summary>
-    /// Queue array index 0 is drained first, so lower numbers mean higher priority. A single
-    /// auto-reset event wakes both waiting producers and waiting consumers.
+    /// Queue array index 0 is drained first, so lower numbers mean higher priority. An
+    /// auto-reset event wakes waiting consumers and a manual-reset event wakes waiting producers.
     /// </summary>
     public class ConsumerProducer<T> {
         private int m_maxResources;
@@ -17,6 +17,7 @@ namespace Scanner.Util
         private byte m_minPriority;
         
         private AutoResetEvent m_event = new AutoResetEvent(true);
+        private ManualResetEvent m_roomEvent = new ManualResetEvent(true);
         private Mutex m_mutex = new Mutex();
         
         public ConsumerProducer(T valueToReturnOnTimeout, byte minPriority) {
@@ -70,6 +71,7 @@ namespace Scanner.Util
                             m_count--;
                             // Wakes a producer that may be waiting for room.
                             m_event.Set();
+                            m_roomEvent.Set();
                             m_mutex.ReleaseMutex();
                             return true;
                         }
@@ -115,8 +117,9 @@ namespace Scanner.Util
                     m_mutex.ReleaseMutex();
                     break;
                 }
+                m_roomEvent.Reset();
                 m_mutex.ReleaseMutex();
-                m_event.WaitOne();
+                m_roomEvent.WaitOne();
             } while (true);
         }
         public T GetLastElement()
