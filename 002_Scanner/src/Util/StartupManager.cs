@@ -395,13 +395,25 @@ namespace Scanner.Util
 
                 // DWORD registry values come back as boxed ints, so Equals(1) is true only when
                 // DHCP is set to 1.
-                if (commKeyLan1.GetValue("EnableDHCP", 0).Equals(1))
+                try
                 {
-                    ChangeLanStatus(CheckIpWhenDhcpIsEnabled(CHECK_IP_TIMES));
+                    if (commKeyLan1.GetValue("EnableDHCP", 0).Equals(1))
+                    {
+                        ChangeLanStatus(CheckIpWhenDhcpIsEnabled(CHECK_IP_TIMES));
+                    }
+                    else
+                    {
+                        ChangeLanStatus(Instance.IsIpOk(false));
+                    }
                 }
-                else
+                catch (ThreadAbortException)
                 {
-                    ChangeLanStatus(Instance.IsIpOk(false));
+                    throw;
+                }
+                catch (Exception ipEx)
+                {
+                    Scanner.Console.Log.Instance.WriteLine("Error checking IP: " + ipEx.Message, Scanner.Console.Log.Severity.Error);
+                    ChangeLanStatus(false);
                 }
 
                 // GetSwVersion from the installation path
