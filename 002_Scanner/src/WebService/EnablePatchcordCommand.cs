@@ -33,11 +33,12 @@ namespace Scanner.WebService
 
 			Panel panel = scanner.GetPanel(m_scannerPortType, m_scannerPortNum);
 			if (panel != null && panel.ConnectType == ConnectType.CrossConnect) {
-				// The cast is unchecked and the result is not null-checked, so a missing or
-				// unsuitable port throws rather than leaving the status Invalid.
-				PatchCordSupportPort port = (PatchCordSupportPort)panel.GetPort(m_panelPortNum);
-				port.IsEnabled = m_isEnabled;
-				m_completionStatus = Status.Succeeded;
+				// A missing or unsuitable port leaves the status Invalid.
+				PatchCordSupportPort port = panel.GetPort(m_panelPortNum) as PatchCordSupportPort;
+				if (port != null) {
+					port.IsEnabled = m_isEnabled;
+					m_completionStatus = Status.Succeeded;
+				}
 			}
 			scanner.Push(this);
 		}
