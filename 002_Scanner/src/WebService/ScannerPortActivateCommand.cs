@@ -56,20 +56,19 @@ namespace Scanner.WebService
                             if (panel.GetPort(port_num) is IOutletPort)
                             {
                                 IOutletPort port = panel.GetPort(port_num) as IOutletPort;
+                                // An outlet port without an Outlet is skipped.
                                 if (port != null && port.Outlet != null)
                                 {
                                     port.Outlet.IsEnabled = isOutletScan;
                                     if (isOutletScan) port.Outlet.Report(false, false);
+                                    if (!port.Outlet.SetPoe(poeMode))
+                                    {
+                                        m_completionStatus = Status.Failed;
+                                    }
+                                    // An outlet port is recorded even when SetPoe failed; the failure
+                                    // already blocks the database save through the status.
+                                    m_outlet_ports.Add(port);
                                 }
-                                // This does not check port.Outlet for null, unlike the check
-                                // above, so an outlet port without an Outlet throws here.
-                                if (port != null && !port.Outlet.SetPoe(poeMode))
-                                {
-                                    m_completionStatus = Status.Failed;
-                                }
-                                // An outlet port is recorded even when SetPoe failed; the failure
-                                // already blocks the database save through the status.
-                                m_outlet_ports.Add(port);
                             }
                             if (panel.GetPort(port_num) is IConnectorPort)
                             {
