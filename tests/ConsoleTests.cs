@@ -35,6 +35,11 @@ namespace Scanner.Tests
         public void SessionsLogInAndOut()
         {
             Assert.True(session > 0);
+            // A logged-in user's name with a wrong password does not get that user's session.
+            using (RemoteConsole c = new RemoteConsole(1).String("admin").String("wrong"))
+            {
+                Assert.Equal(3, c.ReadInt());
+            }
             using (RemoteConsole c = new RemoteConsole(2))
             {
                 Assert.Equal(0, c.ReadInt());
@@ -159,6 +164,12 @@ namespace Scanner.Tests
                 Assert.Equal(1, c.ReadInt());
             }
             Assert.Contains("ID PP1 0x123456", host.DeviceLog);
+            // The PP panel answers, so it is alive.
+            using (RemoteConsole c = RemoteConsole.Call(116, session).Byte(0))
+            {
+                Assert.Equal(1, c.ReadShort());
+                Assert.Equal(1, c.ReadInt());
+            }
         }
 
         [Fact]
