@@ -154,6 +154,30 @@ namespace Scanner.Tests
         }
 
         [Fact]
+        public void ResetFromServerDropsTheCordsOfAnUnattachedCrossConnectPanel()
+        {
+            Database db = NewDatabase();
+            // The server sends every table, with the columns in the order of the scanner's.
+            DataSet server = new DataSet();
+            foreach (string table in new[] { "scanner_port type scanner_port_num panel_id is_enabled is_attached is_connected connect_type hardware firmware hw_type box_type panel_num_of_ports",
+                "patchcord scanner_pp_port_num panel_pp_port_num scanner_cc_port_num panel_cc_port_num is_connected is_designed",
+                "outlet type scanner_port_num panel_port_num outlet_status is_enabled poe", "port_connector type scanner_port_num panel_port_num is_enabled is_connected" })
+            {
+                string[] names = table.Split(' ');
+                DataTable t = server.Tables.Add(names[0]);
+                for (int i = 1; i < names.Length; i++)
+                {
+                    t.Columns.Add(names[i], typeof(object));
+                }
+            }
+            server.Tables["scanner_port"].Rows.Add("1", (byte)0, 7, "1", "0", "1", (byte)ConnectType.CrossConnect, 0x41, 0x12, (byte)0, (byte)0, (byte)24);
+            server.Tables["patchcord"].Rows.Add((byte)0, (byte)2, (byte)0, (byte)4, "1", "0");
+
+            Assert.True(db.ResetScannerFromServer(server));
+            Assert.Empty(Rows(db, "SELECT scanner_pp_port_num FROM patchcord"));
+        }
+
+        [Fact]
         public void AcksAndReportsAreArchivedAndReadBack()
         {
             Database db = NewDatabase();
@@ -174,8 +198,10 @@ namespace Scanner.Tests
             Assert.Equal(PP, ((LedScannerPortReport)reports[0]).m_type);
         }
 
-        [Fact]
-        public void OlderLayoutIsUpgraded()
+        [Theory]
+        [InlineData(1, 9, 1)]
+        [InlineData(2, 3, 15)]
+        public void OlderLayoutIsUpgraded(int major, int minor, int build)
         {
             Database db = new Database();
             string[] current = File.ReadAllText(Path.Combine(TestHost.InstallDir, "CreateDB.sql")).Split(';');
@@ -187,12 +213,21 @@ namespace Scanner.Tests
             Assert.True(db.ExecuteNonQueryTransaction("INSERT INTO scanner_port (type, scanner_port_num, panel_id, is_enabled, hardware, firmware) VALUES (0, 1, 8, 1, 33, 18)", out rows));
 
             List<ScannerReport> reports;
-            Assert.True(db.ConvertDatabase(GeneralParams.GenerateVersionNumber(1, 6, 163), GeneralParams.GenerateVersionNumber(1, 9, 1), null, out reports));
+            Assert.True(db.ConvertDatabase(GeneralParams.GenerateVersionNumber(1, 6, 163), GeneralParams.GenerateVersionNumber(major, minor, build), null, out reports));
 
             Assert.Equal(new[] { new object[] { 1, 0, 7, 1, 0, 24 }, new object[] { 0, 1, 8, 0, 1, 24 } },
                 Rows(db, "SELECT type, scanner_port_num, panel_id, p2p_scan, hw_type, panel_num_of_ports FROM scanner_port"));
             Assert.True(db.ArchiveScannerReport(new LedScannerPortReport(PP, 1, true)));
             Assert.True(db.AddSwitchPortConnection(CC, 0, 1, 2, false));
+        }
+
+        [Fact]
+        public void A1_9DatabaseNeedsNoUpgradeFor2_3()
+        {
+            // A 1.9.x database already has the columns that 2.3 adds.
+            Database db = NewDatabase();
+            List<ScannerReport> reports;
+            Assert.True(db.ConvertDatabase(GeneralParams.GenerateVersionNumber(1, 9, 5), GeneralParams.GenerateVersionNumber(2, 3, 15), null, out reports));
         }
 
         [Fact]
