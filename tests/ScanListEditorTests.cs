@@ -174,6 +174,11 @@ namespace Scanner.Tests
                 Click(form, "Bulo");
                 Assert.Equal("'*155.250", list.Items[1]);
 
+                // An entry that is not locked stays as it is.
+                list.SelectedIndex = 0;
+                Click(form, "Bulo");
+                Assert.Equal("146.520", list.Items[0]);
+
                 list.SelectedIndex = 1;
                 Click(form, "Bulo");
                 Assert.Equal(new object[] { "146.520", "155.250" }, list.Items.Cast());
