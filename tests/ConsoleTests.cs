@@ -365,7 +365,7 @@ namespace Scanner.Tests
                     string users = Path.Combine(h.State, "users.xml");
                     File.WriteAllText(users, "<UserTable><User name=\"guest\" password=\"guest\" roll=\"7\" /></UserTable>");
                     Directory.CreateDirectory(ScannerHost.Install);
-                    File.WriteAllText(conf, File.ReadAllText(Path.Combine(TestHost.RepoDir, "002_Scanner", "install", "CONF.XML")).Replace("$(INSTALLDIR)\\USERS.xml", users));
+                    File.WriteAllText(conf, File.ReadAllText(Path.Combine(TestHost.RepoDir, "Scanner", "install", "CONF.XML")).Replace("$(INSTALLDIR)\\USERS.xml", users));
                 }))
                 {
                     int session = 0;

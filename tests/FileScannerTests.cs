@@ -28,7 +28,7 @@ namespace Scanner.Tests
 
         static int Run(string user, out string stdout, params string[] args)
         {
-            string exe = Path.Combine(TestHost.RepoDir, "002_Scanner", "bin", "FileScanner", "FileScanner.exe");
+            string exe = Path.Combine(TestHost.RepoDir, "Scanner", "bin", "FileScanner", "FileScanner.exe");
             string line = "\"" + exe + "\" " + string.Join(" ", args);
             ProcessStartInfo start = user == null
                 ? new ProcessStartInfo("mono", line)

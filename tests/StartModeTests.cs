@@ -75,7 +75,7 @@ namespace Scanner.Tests
             string old = "/Mounted Volume/Scanner_2_2_10";
             Directory.CreateDirectory(old);
             File.Delete(Path.Combine(old, "ScannerDB.sdf"));
-            string[] script = File.ReadAllText(Path.Combine(TestHost.RepoDir, "002_Scanner", "install", "CreateDB.sql")).Split(';');
+            string[] script = File.ReadAllText(Path.Combine(TestHost.RepoDir, "Scanner", "install", "CreateDB.sql")).Split(';');
             script[0] = script[0].Replace(", hw_type tinyint NOT NULL DEFAULT 0, box_type tinyint NOT NULL DEFAULT 0, panel_num_of_ports tinyint NOT NULL DEFAULT 24, is_LCD_supported bit NOT NULL DEFAULT 0", ", box_type tinyint NOT NULL DEFAULT 0");
             foreach (string sql in script)
             {
@@ -136,7 +136,7 @@ namespace Scanner.Tests
                 using (ScannerHost host = new ScannerHost("NewInstallation", Panels, h =>
                 {
                     Directory.CreateDirectory(ScannerHost.Install);
-                    File.WriteAllText(conf, Regex.Replace(File.ReadAllText(Path.Combine(TestHost.RepoDir, "002_Scanner", "install", "CONF.XML")), ".*DATABASE_DATA_SOURCE.*\n", ""));
+                    File.WriteAllText(conf, Regex.Replace(File.ReadAllText(Path.Combine(TestHost.RepoDir, "Scanner", "install", "CONF.XML")), ".*DATABASE_DATA_SOURCE.*\n", ""));
                 }))
                 {
                     host.WaitFor(() => host.Log.Contains("Missing datasource in config file, key=DATABASE_DATA_SOURCE"), "the missing data source");

@@ -1,6 +1,6 @@
 /*
  * Replacement for TypedNetworkStream.dll, the typed TCP stream of the scanner's remote console
- * (002_Scanner/src/Console/Remote/TypedNetworkStreamImpl.cs), over real sockets.
+ * (Scanner/src/Console/Remote/TypedNetworkStreamImpl.cs), over real sockets.
  *
  * Framing on the wire, both ways:
  *   int     4 bytes, big-endian

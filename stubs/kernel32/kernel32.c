@@ -1,5 +1,5 @@
 /*
- * Replacement for the three kernel32.dll calls the folder scanner (002_Scanner/src/Program.cs)
+ * Replacement for the three kernel32.dll calls the folder scanner (Scanner/src/Program.cs)
  * makes: FindFirstFileExW, FindNextFileW and FindClose, over this machine's file system.
  * Mono loads it as libkernel32.so for DllImport("kernel32.dll").
  *

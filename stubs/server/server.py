@@ -1,7 +1,7 @@
 #!/usr/bin/env python3
 """Stand-in for the management server the scanner talks to (a server that commands other machines,
 so it is not rebuilt). A small HTTP SOAP 1.1 responder for the web methods of
-002_Scanner/src/WebService/ScannerService.cs, on 127.0.0.1.
+Scanner/src/WebService/ScannerService.cs, on 127.0.0.1.
 
     server.py <port> <folder>
 
