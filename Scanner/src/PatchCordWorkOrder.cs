@@ -213,14 +213,11 @@ namespace Scanner
             if (connector == null) return;
             if (!m_isConnect && m_isFullDisconnect && !connector.IsConnected && m_ppPort.GetConnectedPatchCordToPort(m_ccPort) == null)
             {
-                PatchCordSupportPort ppPort = m_ppPort;
-                PatchCordSupportPort ccPort = m_ccPort;
-
-                if ((connector.Port == ppPort && !((IConnectorPort)ccPort).PortConnector.IsConnected) ||
-                    (connector.Port == ccPort && !((IConnectorPort)ppPort).PortConnector.IsConnected) )
+                if ((connector.Port == m_ppPort && !((IConnectorPort)m_ccPort).PortConnector.IsConnected) ||
+                    (connector.Port == m_ccPort && !((IConnectorPort)m_ppPort).PortConnector.IsConnected) )
                 {
-                    PatchCord pc = ppPort.GetDesignedPatchCord();
-                    if (pc != null && pc.CcPort == ccPort)
+                    PatchCord pc = m_ppPort.GetDesignedPatchCord();
+                    if (pc != null && pc.CcPort == m_ccPort)
                     {
                         pc.RemoveFromDesign();
                     }
