@@ -218,8 +218,8 @@ namespace Scanner
         public bool DisconnectFromSwitchPort(byte portNum, bool report)
         {
             // A port number that is not linked returns false.
-            SwitchPortConnection con = m_connectedToPorts.Find(delegate(SwitchPortConnection swCon) { return swCon.OtherSwitchPort.m_port.Number == portNum; });
-            return con != null && DisconnectFromSwitchPort(con.OtherSwitchPort, report);
+            SwitchPortConnection connection = m_connectedToPorts.Find(delegate(SwitchPortConnection swCon) { return swCon.OtherSwitchPort.m_port.Number == portNum; });
+            return connection != null && DisconnectFromSwitchPort(connection.OtherSwitchPort, report);
         }
 
         public bool IsConnectedToSwitchPorts

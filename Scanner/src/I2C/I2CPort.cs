@@ -65,9 +65,9 @@ namespace Scanner.I2C
                     {
                         Boolean retVal = false;
                         _i2c = new IOWrapper.I2C();
-                        IntPtr tt = _i2c.Open(@"I2C2:");
+                        IntPtr handle = _i2c.Open(@"I2C2:");
 
-                        if (tt.ToInt32() == -1)
+                        if (handle.ToInt32() == -1)
                         {
                             Console.Log.Instance.WriteLine("Error in I2C: open the I2C port.", Console.Log.Severity.Error);
                             _i2c = null;

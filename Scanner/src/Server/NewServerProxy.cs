@@ -378,13 +378,13 @@ namespace Scanner.Server
         {
             doesServerHaveDataForMe = false;
             List<ScannerCommand> cmds = new List<ScannerCommand>();
-            ScannerCommand[] cmds1 = null;
+            ScannerCommand[] waitingCommands = null;
             bool callSucceeded = false;
             if (!IsConnected)
                 return cmds;
             try
             {
-                cmds1 = m_webService.GetWaitingCommands(
+                waitingCommands = m_webService.GetWaitingCommands(
                     GeneralParams.ScannerId,
                     GeneralParams.ScannerLicenseKey,
                     StartupManager.Instance.ScannerProxy.ScannerProperties);
@@ -400,9 +400,9 @@ namespace Scanner.Server
                 CommunicationError(e);
             }
 
-            if (cmds1 != null)
+            if (waitingCommands != null)
             {
-                foreach (ScannerCommand sc in cmds1)
+                foreach (ScannerCommand sc in waitingCommands)
                 {
                     CommandAck(sc.m_commandID, Status.Received, out doesServerHaveDataForMe, sc.nCommandType);
                     lock (m_receivedCommandsLock)

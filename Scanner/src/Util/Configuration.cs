@@ -339,14 +339,14 @@ namespace Scanner.Util
             if (key.Equals(Configuration.KEY_WEB_SERVICE_ADDRESS)) 
             {
                 // The braces form the placeholder that TryGetBrandedText replaces.
-                string brandedValue1 = Configuration.DEFAULT_WEB_SERVICE_ADDRESS + "/{WEB_SERVICE_NAME}";
-                string brandedValue2 = null;
-                if (SetBrandedValue(key, brandedValue1, out brandedValue2))
+                string defaultValue = Configuration.DEFAULT_WEB_SERVICE_ADDRESS + "/{WEB_SERVICE_NAME}";
+                string brandedValue = null;
+                if (SetBrandedValue(key, defaultValue, out brandedValue))
                     return true;
 
                 // If branding is unavailable, the placeholder is stored as is, and each later
                 // TryGetValue of this key tries branding again.
-                Set(Configuration.KEY_WEB_SERVICE_ADDRESS, brandedValue1);
+                Set(Configuration.KEY_WEB_SERVICE_ADDRESS, defaultValue);
                 Save();
                 return true;                
             }
