@@ -2813,9 +2813,9 @@ namespace Scanner.Server
         private bool IsDowngrade(int oldVersion, int newVersion)
         {
             // last byte ignore - build version no need to upgrade
-            int oldMinor = oldVersion >> 8;
-            int newMinor = newVersion >> 8;
-            if (newMinor < oldMinor)
+            int oldMajorMinor = oldVersion >> 8;
+            int newMajorMinor = newVersion >> 8;
+            if (newMajorMinor < oldMajorMinor)
             {
                 return true;
             }
