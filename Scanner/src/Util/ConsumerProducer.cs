@@ -69,7 +69,8 @@ namespace Scanner.Util
                         {                            
                             resource = queue.Dequeue();
                             m_count--;
-                            // Wakes a producer that may be waiting for room.
+                            // Wakes another consumer for any item left, and a producer that
+                            // may be waiting for room.
                             m_event.Set();
                             m_roomEvent.Set();
                             m_mutex.ReleaseMutex();
