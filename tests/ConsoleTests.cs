@@ -170,6 +170,13 @@ namespace Scanner.Tests
                 Assert.Equal(1, c.ReadShort());
                 Assert.Equal(1, c.ReadInt());
             }
+            // Asking whether the scanner is in factory mode keeps the caller's session.
+            using (RemoteConsole c = RemoteConsole.Call(91, session))
+            {
+                Assert.Equal(0, c.ReadInt());
+                Assert.Equal(1, c.ReadShort());
+            }
+            RemoteConsole.Call(97, session).Dispose();
         }
 
         [Fact]

@@ -4680,7 +4680,6 @@ namespace Scanner.Console.Remote
             try
             {
                 bool res =  Console.IsScannerInFactoryMode();
-                m_sessions.Clear();
                 if (!WriteInt((int)0))
                 {
                     Log.Instance.WriteLine("Error adding new session", Log.Severity.Error);
