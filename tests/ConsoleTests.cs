@@ -397,12 +397,15 @@ namespace Scanner.Tests
             using (ScannerHost host = new ScannerHost("Factory", StartModeTests.Panels))
             {
                 host.WaitFor(() => RemoteConsole.LogIn() > 0, "the remote console");
+                // A device without the image update key starts as one with no update pending.
+                Directory.Delete(Path.Combine(host.State, "registry", "LocalMachine", "software", "hcs"), true);
                 using (RemoteConsole c = new RemoteConsole(70).Byte(0).Byte(0).Byte(0))
                 {
                     Assert.Equal(0, c.ReadInt());
                     Assert.Equal(1, c.ReadShort());
                 }
                 host.WaitFor(() => host.DeviceLog.Contains("RESTART"), "the restart");
+                host.WaitFor(() => host.Log.Split('\n').Count(line => line.Contains("START-UP: Factory")) == 2, "the next start");
             }
         }
 

@@ -21,7 +21,7 @@ namespace Scanner.Util
 
         /// <summary>
         /// Called at startup. Each stage ends in a restart or a restore, so only one stage runs per
-        /// boot. A missing value means no update is pending.
+        /// boot. A missing key or value means no update is pending.
         /// </summary>
         public static void CopyImageFileIfNeeded()
         {
@@ -29,7 +29,7 @@ namespace Scanner.Util
             RegistryKey rk = Registry.LocalMachine.OpenSubKey("Software\\HCS", true);
             try
             {
-                if (rk.GetValue("ImageUpdate") == null)
+                if (rk == null || rk.GetValue("ImageUpdate") == null)
                 {
                     return;
                 }
