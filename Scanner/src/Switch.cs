@@ -88,7 +88,7 @@ namespace Scanner
             set
             {
                 base.Status = value;
-                m_isConnected = (Status == OutletStatus.DeviceAndSwitch ||
+                m_isConnected = (Status == OutletStatus.DeviceOrSwitch ||
                                    Status == OutletStatus.DeviceAndSwitch);
             }
         }
