@@ -394,7 +394,7 @@ namespace Scanner.Hardware
             return true;
         }
 
-        public bool popLogMessage(string msg)
+        public bool popLogMessage(System.Text.StringBuilder msg)
         {
             if (!HardwareAbstractionLayerImpl.popLogMessage(msg))
             {

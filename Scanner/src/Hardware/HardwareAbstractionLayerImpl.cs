@@ -167,11 +167,11 @@ namespace Scanner.Hardware
         public static extern bool setTimeoutAll(int mSec);
 
         /// <summary>
-        /// The string is marshaled in as an ANSI copy, so text written into it by the native side
-        /// never reaches the managed string.
+        /// The native side writes the message as ANSI text into msg, which must have the capacity
+        /// for it: no length crosses the boundary.
         /// </summary>
         [DllImport("HardwareAbstractionLayer.dll", CallingConvention = CallingConvention.StdCall)]
-        public static extern bool popLogMessage([MarshalAs(UnmanagedType.LPStr)] string msg);
+        public static extern bool popLogMessage([MarshalAs(UnmanagedType.LPStr)] System.Text.StringBuilder msg);
         
         /// Returns non-zero on success
         [DllImport("HardwareAbstractionLayer.dll", CallingConvention = CallingConvention.StdCall)]
