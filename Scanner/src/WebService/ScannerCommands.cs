@@ -155,7 +155,7 @@ namespace Scanner.WebService
                     }
 
                     // SetPortLed returns true when the LED ends in the requested state, so asking
-                    // for a state it already has still counts as Completed.
+                    // for a state it already has still counts as Succeeded.
                     if(m_completionStatus != Status.Failed)
                         m_completionStatus = port.SetPortLed(m_ledState, true) ? Status.Succeeded : Status.Failed;
                 }
